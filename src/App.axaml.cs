@@ -33,14 +33,14 @@ namespace TouchstonePro
                     {
                         AppData.OurOperatingSystemType = OSPlatform.Windows;
                     }
-                    else if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
+                    else if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX) || RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
                     {
                         AppData.OurOperatingSystemType = OSPlatform.OSX;
                     }
                     else
                     {
-                        // Only Windows and macOS are supported; any other platform ends the
-                        // process at once.
+                        // Only Windows, macOS and Linux (which takes the macOS paths) are
+                        // supported; any other platform ends the process at once.
                         Environment.Exit(-1);
                     }
                     // The log path is filled in here, so this must run before

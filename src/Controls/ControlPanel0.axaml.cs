@@ -967,7 +967,7 @@ namespace TouchstonePro.Controls
             var result = await box.ShowDialog(Models.AppData.m_MainWindow);
             if (result == MessageBox.Avalonia.Enums.ButtonResult.Yes)
             {
-                await Avalonia.AvaloniaLocator.Current.GetService<IClipboard>().SetTextAsync("Smart Frequency Set" + System.Environment.NewLine + System.Environment.NewLine + strMessage);
+                await Models.AppData.m_MainWindow.Clipboard.SetTextAsync("Smart Frequency Set" + System.Environment.NewLine + System.Environment.NewLine + strMessage);
             }
         }
 

@@ -7,7 +7,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Numerics;
 using LiveChartsCore.SkiaSharpView;
-using LiveChartsCore.SkiaSharpView.Core;
 using LiveChartsCore.SkiaSharpView.Avalonia;
 using TouchstonePro.Utilities;
 using static System.Math;
@@ -171,7 +170,7 @@ public class MonitoredItem : UserControl
             // Clear the timecourse chart:
             if (lvChart2.Series != null)
             {
-              ((LiveChartsCore.ISeries)lvChart2.Series).Values = null;
+              lvChart2.Series = Array.Empty<LiveChartsCore.ISeries>();
             }
 
           }
@@ -310,7 +309,7 @@ public class MonitoredItem : UserControl
 
           if (lvChart1.Series != null)
           {
-            ((LiveChartsCore.ISeries)lvChart1.Series).Values = null;
+            lvChart1.Series = Array.Empty<LiveChartsCore.ISeries>();
           }
 
         }
@@ -322,7 +321,7 @@ public class MonitoredItem : UserControl
         {   // Clear the timecourse chart:
           if (lvChart2.Series != null)
           {
-            ((LiveChartsCore.ISeries)lvChart2.Series).Values = null;
+            lvChart2.Series = Array.Empty<LiveChartsCore.ISeries>();
           }
         }
 

@@ -6,7 +6,7 @@ using TouchstonePro.ViewModels;
 using Avalonia.Threading;
 using Avalonia.Platform;
 using Avalonia;
-using Avalonia.Common.Licensor;
+using static Avalonia.Common.Licensor;
 using System.Security.Principal;
 
 namespace TouchstonePro.Models
@@ -17,6 +17,8 @@ namespace TouchstonePro.Models
     public class AppData
     {
         public AppData() { }
+
+        public static class LicenseStatus { public const int LICENSED = 1; public const int FREE_VERSION = 0; }
 
         /// <summary>
         /// Stays null until the desktop lifetime is assigned; check before use.

@@ -184,7 +184,7 @@ namespace TouchstonePro.Utilities
 
                     // An empty label keeps the reference trace out of the tooltip, so only the
                     // live trace gives a readout.
-                    maxKernel.TooltipLabelFormatter = (chartPoint) =>
+                    maxKernel.YToolTipLabelFormatter = (chartPoint) =>
                     {
                         return "";
                     };
@@ -222,11 +222,11 @@ namespace TouchstonePro.Utilities
                     minKernel.GeometryStroke = null;
                     minKernel.Stroke = new SolidColorPaint(SKColors.Lime) { StrokeThickness = 1f };
 
-                    minKernel.TooltipLabelFormatter = (chartPoint) =>
+                    minKernel.YToolTipLabelFormatter = (chartPoint) =>
                     {
                         // SecondaryValue is the frequency in MHz and PrimaryValue is the shifted
                         // amplitude, that is, dBm plus 120.
-                        return chartPoint.SecondaryValue.ToString("F2") + ", " + chartPoint.PrimaryValue.ToString("F0");
+                        return chartPoint.Coordinate.SecondaryValue.ToString("F2") + ", " + chartPoint.Coordinate.PrimaryValue.ToString("F0");
                     };
                 }
                 catch (Exception ex)
@@ -280,7 +280,7 @@ namespace TouchstonePro.Utilities
                     lowerGreen.MaxBarWidth = 0;
                     lowerGreen.Stroke = new SolidColorPaint(SKColors.Lime) { StrokeThickness = 1 };
 
-                    lowerGreen.TooltipLabelFormatter = (chartPoint) =>
+                    lowerGreen.YToolTipLabelFormatter = (chartPoint) =>
                     {
                         return "";
                     };
@@ -331,7 +331,7 @@ namespace TouchstonePro.Utilities
                     upperRed.Fill = null;
                     upperRed.Stroke = new SolidColorPaint(SKColors.IndianRed) { StrokeThickness = 1 };
 
-                    upperRed.TooltipLabelFormatter = (chartPoint) =>
+                    upperRed.YToolTipLabelFormatter = (chartPoint) =>
                     {
                         return "";
                     };

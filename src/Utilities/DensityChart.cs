@@ -17,6 +17,7 @@ using LiveChartsCore.SkiaSharpView.VisualElements;
 using SkiaSharp;
 
 using TouchstonePro.Models;
+using Chart = TouchstonePro.Models.Chart;
 
 namespace TouchstonePro.Utilities
 {
@@ -394,8 +395,8 @@ namespace TouchstonePro.Utilities
                     spectrum.Stroke = new SolidColorPaint(SKColors.Lime) { StrokeThickness = 1 };
                     // The tooltip shows the frequency in MHz to 2 decimals and the amplitude in
                     // dBm as a whole number.
-                    spectrum.TooltipLabelFormatter =
-                     (chartPoint) => $"{chartPoint.SecondaryValue:F2}, {chartPoint.PrimaryValue:F0}";
+                    spectrum.YToolTipLabelFormatter =
+                     (chartPoint) => $"{chartPoint.Coordinate.SecondaryValue:F2}, {chartPoint.Coordinate.PrimaryValue:F0}";
                 }
                 catch (Exception exception)
                 {

@@ -927,7 +927,7 @@ namespace TouchstonePro.Utilities
             if(result == ButtonResult.Yes)
             {
                 // The clipboard service is looked up at call time.
-                await AvaloniaLocator.Current.GetService<Avalonia.Input.Platform.IClipboard>().SetTextAsync("Smart Frequency Set" + Environment.NewLine + Environment.NewLine + strMessage);
+                await AppData.m_MainWindow.Clipboard.SetTextAsync("Smart Frequency Set" + Environment.NewLine + Environment.NewLine + strMessage);
             }
         }
 

@@ -195,10 +195,10 @@ namespace TouchstonePro.Utilities
                         }
                     }
                 }
-                // This check runs only when channel bands exist, although it tests against lockout
-                // bands. The flag is not reset between reserved frequencies, so once one match is
+                // A reserved frequency inside any lockout band ends preparation with a conflict code.
+                // The flag is not reset between reserved frequencies, so once one match is
                 // found the next iteration returns the conflict.
-                if (Intermod.ReservedFrequenciesList_FrequenciesMHz.Count > 0 && Intermod.ChannelBandsList_LowerFreqMHz.Count > 0)
+                if (Intermod.ReservedFrequenciesList_FrequenciesMHz.Count > 0 && Intermod.LockoutBandsList_LowerFreqMHz.Count > 0)
                 {
                     bool testValue = false;
                     foreach (double rfreq in Intermod.ReservedFrequenciesList_FrequenciesMHz)

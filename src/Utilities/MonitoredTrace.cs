@@ -128,12 +128,12 @@ public class MonitoredTrace
 
                 // SecondaryValue is the frequency and PrimaryValue is the level, so a point shows
                 // as "433.92, -87".
-                liveSpectrum.TooltipLabelFormatter =
-                      (chartPoint) => chartPoint.SecondaryValue.ToString("F2") + ", " + chartPoint.PrimaryValue.ToString("F0");
+                liveSpectrum.YToolTipLabelFormatter =
+                      (chartPoint) => chartPoint.Coordinate.SecondaryValue.ToString("F2") + ", " + chartPoint.Coordinate.PrimaryValue.ToString("F0");
             }
             catch (Exception ex1)
             {
-                Touchstone.Support.MyException(ex1.Message);
+                Support.MyException(ex1.Message);
                 return;
             }
             // Create the threshold trace
@@ -161,7 +161,7 @@ public class MonitoredTrace
             }
             catch (Exception ex1)
             {
-                Touchstone.Support.MyException(ex1.Message);
+                Support.MyException(ex1.Message);
                 return;
             }
 
@@ -175,7 +175,7 @@ public class MonitoredTrace
         }
         catch (Exception ex1)
         {
-            Touchstone.Support.MyException(ex1.Message);
+            Support.MyException(ex1.Message);
             return;
         }
     }

@@ -1,6 +1,5 @@
 using System;
 using Avalonia.Controls;
-using Touchstone;
 using TouchstonePro.Models;
 using TouchstonePro.ViewModels;
 using TouchstonePro.Views;

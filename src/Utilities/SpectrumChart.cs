@@ -67,13 +67,13 @@ namespace TouchstonePro.Utilities
             bool bShowAccumulatingSubscans,
             bool bShowLastTrace,
             bool bShowAverageTrace,
-            bool bShowMaxholdTrace)
+            bool bShowMaxholdTrace = false)
         {
             try
             {
                 Prep(lvChart);
 
-                List<ChartElement<SkiaSharpDrawingContext>> visuals = new List<ChartElement<SkiaSharpDrawingContext>>();
+                List<ChartElement> visuals = new List<ChartElement>();
 
                 // Both legend labels are positioned in chart values, 5 MHz below the stop
                 // frequency at -67 and -72 dBm, then moved 35 px up. They use the same colours as
@@ -133,9 +133,9 @@ namespace TouchstonePro.Utilities
                         lineSeriesAccumulatingSubscans.Stroke = new SolidColorPaint(new SKColor(160, 160, 160, 80)) { StrokeThickness = 1 };
                         // SecondaryValue is the X frequency and PrimaryValue is the Y level. A
                         // point at 433.92 MHz and -67.4 dBm shows as "433.92, -67".
-                        lineSeriesAccumulatingSubscans.TooltipLabelFormatter =
+                        lineSeriesAccumulatingSubscans.YToolTipLabelFormatter =
                             (chartPoint) =>
-                                chartPoint.SecondaryValue.ToString("F2") + ", " + chartPoint.PrimaryValue.ToString("F0");
+                                chartPoint.Coordinate.SecondaryValue.ToString("F2") + ", " + chartPoint.Coordinate.PrimaryValue.ToString("F0");
                     }
                 }
                 catch(System.Exception ex)
@@ -163,9 +163,9 @@ namespace TouchstonePro.Utilities
                          lineSeriesLastTrace.GeometryFill = null;
                         lineSeriesLastTrace.GeometryStroke = null;
                         lineSeriesLastTrace.Stroke = new SolidColorPaint(SKColors.Green) { StrokeThickness = 1 };
-                        lineSeriesLastTrace.TooltipLabelFormatter =
+                        lineSeriesLastTrace.YToolTipLabelFormatter =
                             (chartPoint) =>
-                                chartPoint.SecondaryValue.ToString("F2") + ", " + chartPoint.PrimaryValue.ToString("F0");
+                                chartPoint.Coordinate.SecondaryValue.ToString("F2") + ", " + chartPoint.Coordinate.PrimaryValue.ToString("F0");
                     }
                 }
                 catch(System.Exception ex)
@@ -202,9 +202,9 @@ namespace TouchstonePro.Utilities
                         lineSeriesAverage.GeometryFill = null;
                         lineSeriesAverage.GeometryStroke = null;
                         lineSeriesAverage.Stroke = new SolidColorPaint(SKColors.Lime) { StrokeThickness = 1 };
-                        lineSeriesAverage.TooltipLabelFormatter =
+                        lineSeriesAverage.YToolTipLabelFormatter =
                             (chartPoint) =>
-                                chartPoint.SecondaryValue.ToString("F2") + ", " + chartPoint.PrimaryValue.ToString("F0");
+                                chartPoint.Coordinate.SecondaryValue.ToString("F2") + ", " + chartPoint.Coordinate.PrimaryValue.ToString("F0");
                 }
             }
             catch(System.Exception ex)
@@ -242,9 +242,9 @@ namespace TouchstonePro.Utilities
                     lineSeriesMaxHold.GeometryFill = null;
                     lineSeriesMaxHold.GeometryStroke = null;
                     lineSeriesMaxHold.Stroke = new SolidColorPaint(SKColors.IndianRed) { StrokeThickness = 1 };
-                    lineSeriesMaxHold.TooltipLabelFormatter =
+                    lineSeriesMaxHold.YToolTipLabelFormatter =
                         (chartPoint) =>
-                            chartPoint.SecondaryValue.ToString("F2") + ", " + chartPoint.PrimaryValue.ToString("F0");
+                            chartPoint.Coordinate.SecondaryValue.ToString("F2") + ", " + chartPoint.Coordinate.PrimaryValue.ToString("F0");
                 }
             }
             catch (System.Exception ex)
@@ -320,9 +320,9 @@ namespace TouchstonePro.Utilities
                     lineSeriesLowBandEdge.GeometryFill = null;
                     lineSeriesLowBandEdge.GeometryStroke = null;
                     lineSeriesLowBandEdge.Stroke = new SolidColorPaint(SKColors.White) { StrokeThickness = .5f };
-                    lineSeriesLowBandEdge.TooltipLabelFormatter =
+                    lineSeriesLowBandEdge.YToolTipLabelFormatter =
                         (chartPoint) =>
-                            chartPoint.SecondaryValue.ToString("F2") + ", " + chartPoint.PrimaryValue.ToString("F0");
+                            chartPoint.Coordinate.SecondaryValue.ToString("F2") + ", " + chartPoint.Coordinate.PrimaryValue.ToString("F0");
                 }
             }
             catch(System.Exception ex)

@@ -29,6 +29,7 @@ using Rfe;
 using Rfe.SpectrumAnalyzer;
 using System.IO;
 using MathNet.Numerics.Interpolation;
+using Chart = TouchstonePro.Models.Chart;
 
 namespace TouchstonePro.Utilities
 {
@@ -1307,6 +1308,8 @@ namespace TouchstonePro.Utilities
 		}
 
 
+
+		public static void MyException( string strException, [CallerFilePath] string strFile = "", [CallerLineNumber] int iLine = 0 ) => MyException( strFile, iLine, strException );
 
 		public static void MyException( string strFile, int iLine, string strException  )
 		{

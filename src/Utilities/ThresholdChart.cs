@@ -13,6 +13,7 @@ using Avalonia.Media.Fonts;
 using LiveChartsCore.Drawing;
 using TouchstonePro.Models;
 using System.Diagnostics.Metrics;
+using Chart = TouchstonePro.Models.Chart;
 
 namespace TouchstonePro.Utilities
 {
@@ -121,7 +122,7 @@ namespace TouchstonePro.Utilities
                     GeometryFill = null,
                     GeometryStroke = null,
                     Stroke = new SolidColorPaint(new SKColor(238, 75, 43, 100)) { StrokeThickness = 3 },
-                    TooltipLabelFormatter = (chartPoint) => $"{chartPoint.SecondaryValue.ToString("F2")}, {chartPoint.PrimaryValue.ToString("F0")}",
+                    YToolTipLabelFormatter = (chartPoint) => $"{chartPoint.Coordinate.SecondaryValue.ToString("F2")}, {chartPoint.Coordinate.PrimaryValue.ToString("F0")}",
                 };
 
                 // Create unfiltered trace line series:
@@ -137,7 +138,7 @@ namespace TouchstonePro.Utilities
                     GeometryFill = null,
                     GeometryStroke = null,
                     Stroke = new SolidColorPaint(new SKColor(250, 250, 250, 80)) { StrokeThickness = 1 },
-                    TooltipLabelFormatter = (chartPoint) => $"{chartPoint.SecondaryValue.ToString("F2")}, {chartPoint.PrimaryValue.ToString("F0")}"
+                    YToolTipLabelFormatter = (chartPoint) => $"{chartPoint.Coordinate.SecondaryValue.ToString("F2")}, {chartPoint.Coordinate.PrimaryValue.ToString("F0")}"
                 };
 
                 // Create area mask line series:

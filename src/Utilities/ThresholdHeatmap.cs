@@ -13,10 +13,9 @@ using LiveChartsCore.SkiaSharpView.Drawing;
 
 using Avalonia;
 
-using RfeSharp;
 
 using TouchstonePro.Models;
-using TouchstonePro.Models.FileIO;
+using Chart = TouchstonePro.Models.Chart;
 
 namespace TouchstonePro.Utilities;
 

@@ -15,11 +15,9 @@ using OxyPlot.Axes;
 using OxyPlot.Series;
 
 using TouchstonePro.Models;
-using TouchstonePro.Models.ControlPanel;
 using TouchstonePro.ViewModels;
 using TouchstonePro.Views;
 
-using static TouchstonePro.Utilities.Helpers;
 
 #pragma warning disable CS4014  //Because this call is not awaited, execution of the current method continues before the call is completed
 #pragma warning disable 0168    //"The variable 'XYZZY' is declared but never used
@@ -49,13 +47,13 @@ namespace TouchstonePro.Utilities
                 if (MainViewModel._ourMainWindow != null)
                 {
                     NumericUpDown? tb1 = MainViewModel._ourControlPanel.Find<NumericUpDown>("NumStartFreq");
-                    if (tb1 != null) { MainViewModel._ourMainWindow.LayoutManager.InvalidateMeasure(tb1); }
+                    if (tb1 != null) { tb1.InvalidateMeasure(); }
 
                     NumericUpDown? tb2 = MainViewModel._ourControlPanel.Find<NumericUpDown>("NumStopFreq");
-                    if (tb2 != null) { MainViewModel._ourMainWindow.LayoutManager.InvalidateMeasure(tb2); }
+                    if (tb2 != null) { tb2.InvalidateMeasure(); }
 
                     NumericUpDown? tb3 = MainViewModel._ourControlPanel.Find<NumericUpDown>("NumThreshold");
-                    if (tb3 != null) { MainViewModel._ourMainWindow.LayoutManager.InvalidateMeasure(tb3); }
+                    if (tb3 != null) { tb3.InvalidateMeasure(); }
 
                     // The window background is changed on every call so that a property really
                     // differs from its last value. That guarantees Avalonia has something to

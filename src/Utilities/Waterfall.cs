@@ -127,12 +127,12 @@ namespace TouchstonePro.Utilities
                 {
                     HeatMap = new[]
                     {
-                        AsLvcColor(new SKColor(0, 0, 0)),
-                        AsLvcColor(new SKColor(32, 42, 68)),
-                        AsLvcColor(new SKColor(0, 0, 255)),
-                        AsLvcColor(new SKColor(0, 255, 0)),
-                        AsLvcColor(new SKColor(254, 219, 0)),
-                        AsLvcColor(new SKColor(255, 0, 0)),
+                        LiveChartsSkiaSharp.AsLvcColor(new SKColor(0, 0, 0)),
+                        LiveChartsSkiaSharp.AsLvcColor(new SKColor(32, 42, 68)),
+                        LiveChartsSkiaSharp.AsLvcColor(new SKColor(0, 0, 255)),
+                        LiveChartsSkiaSharp.AsLvcColor(new SKColor(0, 255, 0)),
+                        LiveChartsSkiaSharp.AsLvcColor(new SKColor(254, 219, 0)),
+                        LiveChartsSkiaSharp.AsLvcColor(new SKColor(255, 0, 0)),
                     }
                 };
 
