@@ -1,6 +1,5 @@
 // Stand-in for the OxyPlot.Avalonia library: a plain renderer that draws each ScatterPoint
 // of its ScatterSeries whose Size > 0 as a dot.
-using System;
 using System.Collections;
 using System.Collections.ObjectModel;
 using System.Linq;

@@ -58,7 +58,7 @@ namespace Rfe.SpectrumAnalyzer
         public DspMode? DspMode => null;
         public InputStage? InputStage => null;
         public TrackingStatus? TrackingStatus => null;
-        public bool LcdIsOn { get; private set; } = true;
+        private bool lcdIsOn = true;
         private readonly List<(double MHz, double Dbm)> _carriers = new();
         private Action<Sweep> _callback;
 
@@ -97,7 +97,7 @@ namespace Rfe.SpectrumAnalyzer
             Config.Stop = new Frequency { Hz = stopHz };
         }
 
-        // A carrier falls off linearly by 30 dB over the larger of 100 kHz and the step.
+        // A carrier falls off by 30 dB at the larger of 100 kHz and the step from it (quadratic).
         public Sweep WaitForNextSweep()
         {
             int n = Config.SweepPoints;
@@ -107,7 +107,10 @@ namespace Rfe.SpectrumAnalyzer
             {
                 double hz = Config.Start.Hz + k * stepHz, dbm = -110 + Random.Shared.NextDouble() * 4 - 2;
                 foreach (var c in _carriers)
-                    dbm = Math.Max(dbm, c.Dbm - 30 * Math.Abs(hz - c.MHz * 1e6) / widthHz);
+                {
+                    double d = (hz - c.MHz * 1e6) / widthHz;
+                    dbm = Math.Max(dbm, c.Dbm - 30 * d * d);
+                }
                 sweep.AmplitudesDbm[k] = (float)dbm;
             }
             _callback?.Invoke(sweep);
@@ -118,9 +121,9 @@ namespace Rfe.SpectrumAnalyzer
 
         public void SetSweepCallback(Action<Sweep> callback) => _callback = callback;
 
-        public void LcdOn() => LcdIsOn = true;
+        public void LcdOn() => lcdIsOn = true;
 
-        public void LcdOff() => LcdIsOn = false;
+        public void LcdOff() => lcdIsOn = false;
 
         public void Dispose() { }
     }

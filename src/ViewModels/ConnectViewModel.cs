@@ -1,0 +1,9 @@
+namespace TouchstonePro.ViewModels
+{
+    public class ConnectViewModel : ViewModelBase
+    {
+        public ConnectViewModel()
+        {
+        }
+    }
+}

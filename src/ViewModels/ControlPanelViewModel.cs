@@ -1,0 +1,181 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
+using Rfe.SpectrumAnalyzer;
+using TouchstonePro.Models;
+using TouchstonePro.Utilities;
+using TouchstonePro.Views;
+using Chart = TouchstonePro.Models.Chart;
+
+namespace TouchstonePro.ViewModels
+{
+    /// <summary>
+    /// DataContext of Views/ControlPanel. Its toggle scans the current mode's range in 2.8 MHz
+    /// subscans and hands every sweep to SpectrumAnalysisViewModel.OnSweepReceived.
+    /// </summary>
+    public class ControlPanelViewModel : INotifyPropertyChanged
+    {
+        public static ControlPanelViewModel _viewModel { get; set; }
+
+        public ControlPanelViewModel()
+        {
+            _viewModel = this;
+        }
+
+        public event PropertyChangedEventHandler? PropertyChanged;
+        private void OnPropertyChanged([CallerMemberName] string? propertyName = null)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+        public bool IsConnected => Support.OurRfExplorer != null;
+
+        private volatile bool _isScanning;
+        public bool IsScanning
+        {
+            get { return _isScanning; }
+            set
+            {
+                _isScanning = value;
+                OnPropertyChanged();
+                OnPropertyChanged(nameof(IsFrequencyEditable));
+            }
+        }
+
+        public bool IsFrequencyEditable => !IsScanning;
+
+        /// <summary>
+        /// The checkbox sets ShowMaxHold; UpdateCharts reads the same value as IsMaxholdChecked.
+        /// </summary>
+        public bool ShowMaxHold { get; set; }
+        public bool IsMaxholdChecked => ShowMaxHold;
+
+        public decimal? StartFrequency
+        {
+            get => (decimal?)Settings.CurrentStartFreqMHz;
+            set => Settings.CurrentStartFreqMHz = (double?)value;
+        }
+
+        public decimal? StopFrequency
+        {
+            get => (decimal?)Settings.CurrentStopFreqMHz;
+            set => Settings.CurrentStopFreqMHz = (double?)value;
+        }
+
+        public decimal? Threshold
+        {
+            get => (decimal?)Settings.CurrentThresholdDBM;
+            set => Settings.CurrentThresholdDBM = (double?)value;
+        }
+
+        /// <summary>
+        /// Index of the Resolution box: 0 (Auto) is LoRes, 1 (High) is HiRes.
+        /// </summary>
+        public int ResolutionIndex
+        {
+            get => Settings.CurrentResolutionMode == ResolutionMode.HiRes ? 1 : 0;
+            set => Settings.CurrentResolutionMode = value == 1 ? ResolutionMode.HiRes : ResolutionMode.LoRes;
+        }
+
+        public string SerialNumber => Device.SerialNumber;
+        public string RadioModule => Device.RadioModule;
+        public double MinFrequency => Device.MinFrequencyMHz;
+        public double MaxFrequency => Device.MaxFrequencyMHz;
+
+        /// <summary>
+        /// Start (checked) or stop the scan. Nothing happens unless registered, as for the buttons
+        /// of ControlPanel0.
+        /// </summary>
+        public async void ToggleClicked(bool isChecked)
+        {
+            if (AppData.RegistrationStatus != 1)
+                return;
+
+            if (!isChecked)
+            {
+                Support.OnStopScan();
+                return;
+            }
+
+            Tuple<double, double> range = Settings.CurrentScanMode switch
+            {
+                ScanMode.MonitoredFreqs => ((MonitoredFrequenciesViewModel)MonitoredFrequenciesView.OurAccumulatedSubscanTrace.DataContext).ModeStartStopMhz(),
+                ScanMode.MonitoredBands => ((MonitoredBandsViewModel)MonitoredBandsView.OurAccumulatedSubscanTrace.DataContext).ModeStartStopMhz(),
+                _ => new(Settings.CurrentStartFreqMHz.Value, Settings.CurrentStopFreqMHz.Value)
+            };
+            if (Settings.CurrentScanMode != ScanMode.SpectrumAnalysis)
+            {
+                Settings.MonitoredStartFreqMHz = range.Item1;
+                Settings.MonitoredStopFreqMHz = range.Item2;
+            }
+
+            IsScanning = true;
+            AppData.IsPermittedToScan = true;
+            Scan.Subscans.Clear();
+            Chart.TraceFrequenciesMHz.Clear();
+            Chart.TraceAmplitudesDBM.Clear();
+            Chart.AveragedFrequenciesMHz.Clear();
+            Chart.AveragedTraceAmplitudesDBM.Clear();
+            Chart.MaxholdFrequenciesMHz.Clear();
+            Chart.MaxholdTraceAmplitudesDBM.Clear();
+            Chart.PrevTraces_AmplitudesDBM.Clear();
+            Subscan.idxAccumulator = 0;
+
+            // Same slice count as Support.OnStartScan: 112 points at 25 kHz per 2.8 MHz slice.
+            int iNSubscans = (int)((range.Item2 - range.Item1) * 1e6 / 25000 / 112) + 1;
+
+            while (AppData.IsPermittedToScan)
+            {
+                for (int iSubscan = 0; iSubscan < iNSubscans && AppData.IsPermittedToScan; ++iSubscan)
+                {
+                    await Task.Delay(Subscan.UI_DELAY_MSEC);
+
+                    double dStart = range.Item1 + 2.8 * iSubscan;
+                    double dActualStartMHz = 0, dActualStopMHz = 0, dActualStepMHz = 0;
+                    if (!Support.RfExplorer_SetSubscanStartStop(dStart, dStart + 2.8, ref dActualStartMHz, ref dActualStopMHz, ref dActualStepMHz))
+                    {
+                        AppData.IsPermittedToScan = false;
+                        break;
+                    }
+
+                    SpectrumAnalysisViewModel.Subscan_ActualStartMHz = dActualStartMHz;
+                    SpectrumAnalysisViewModel.Subscan_ActualStopMHz = dActualStopMHz;
+                    SpectrumAnalysisViewModel.Subscan_ActualStepMHz = dActualStepMHz;
+
+                    Sweep sweep = Support.OurRfExplorer.WaitForNextSweep();
+                    SpectrumAnalysisViewModel._ourSpectrumAnalysisViewModel.OnSweepReceived(ref sweep, range.Item1, range.Item2);
+                    sweep.Dispose();
+                }
+
+                if (!AppData.IsPermittedToScan)
+                    break;
+
+                // End of a pass, as in Support.OnStartScan: the trace from this pass's subscans,
+                // the ring of previous traces, the average and the max-hold.
+                Chart.TraceFrequenciesMHz = Scan.Subscans.SelectMany(s => s.FrequenciesMHz).ToList();
+                Chart.TraceAmplitudesDBM = Scan.Subscans.SelectMany(s => s.AmplitudesDBM).ToList();
+
+                if (Chart.PrevTraces_AmplitudesDBM.Count >= Chart.NTraceIterations)
+                    Chart.PrevTraces_AmplitudesDBM.RemoveAt(0);
+                Chart.PrevTraces_AmplitudesDBM.Add(Chart.TraceAmplitudesDBM.ToArray());
+
+                if (Subscan.ApplyAutoscaling)
+                    Subscan.Autoscale_MaxY = Math.Max(Chart.TraceAmplitudesDBM.Max(), Settings.CurrentThresholdDBM.Value + 10);
+
+                Chart.AveragedFrequenciesMHz = new List<double>(Chart.TraceFrequenciesMHz);
+                Chart.AveragedTraceAmplitudesDBM = Support.ComputeMedianTraceAmplitudes();
+                Chart.MaxholdFrequenciesMHz = new List<double>(Chart.TraceFrequenciesMHz);
+                Chart.MaxholdTraceAmplitudesDBM = Support.ComputeMaxholdTraceAmplitudes();
+
+                Subscan.Subscans_Have_Completed = true;
+                Scan.Subscans.Clear();
+                Subscan.idxAccumulator = 0;
+            }
+
+            IsScanning = false;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using Avalonia.Controls;
+
+namespace TouchstonePro.Views
+{
+    public class SerialWindow : Window
+    {
+    }
+}
