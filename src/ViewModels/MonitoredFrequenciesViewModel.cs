@@ -87,8 +87,8 @@ public class MonitoredFrequenciesViewModel : INotifyPropertyChanged
                 // Cleared first so a second construction does not append a second copy of the
                 // defaults.
                 MonitoredFrequencies.Clear();
-                // One green list and one red list are shared by every channel built below, so a
-                // point added through one channel appears on all of them.
+                // One empty green list and one empty red list are shared by every channel built
+                // below; UpdateCharts copies each row's lists before adding a dot, so they stay empty.
                 List<ScatterPoint> points_G = new();
                 List<ScatterPoint> points_R = new();
                 points_Blank = Enumerable.Range(0, COLS_AMPLITUDES).Select(x => new ScatterPoint(x, 10)).ToList();

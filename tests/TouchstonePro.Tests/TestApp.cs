@@ -1,7 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
+using System.Threading.Tasks;
 using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.Platform;
 using Avalonia.Headless;
+using Avalonia.Platform.Storage;
 using Xunit;
 
 [assembly: AvaloniaTestApplication(typeof(TouchstonePro.Tests.TestApp))]
@@ -11,7 +17,8 @@ namespace TouchstonePro.Tests
 {
     public static class TestApp
     {
-        public static AppBuilder BuildAvaloniaApp() => AppBuilder.Configure<App>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
+        public static AppBuilder BuildAvaloniaApp() => AppBuilder.Configure<App>().UseHeadless(new AvaloniaHeadlessPlatformOptions())
+            .With<IStorageProviderFactory>(new FilePicker());
 
         // Path of a simulated device file shipped in stubs/Rfe/ (found from the test's output folder up).
         public static string DeviceFile(string name)
@@ -19,6 +26,20 @@ namespace TouchstonePro.Tests
             string dir = AppContext.BaseDirectory;
             while (!Directory.Exists(Path.Combine(dir, "stubs"))) dir = Path.GetDirectoryName(dir);
             return Path.Combine(dir, "stubs", "Rfe", name);
+        }
+
+        // Answers the program's file dialogs (Avalonia's storage-provider factory) with the file PickedPath.
+        public class FilePicker : DispatchProxy, IStorageProviderFactory
+        {
+            public static string PickedPath;
+            public IStorageProvider CreateProvider(TopLevel t) => Create<IStorageProvider, FilePicker>();
+            protected override object Invoke(MethodInfo m, object[] a) => m.Name switch
+            {
+                "get_Path" => new Uri(PickedPath),
+                "OpenFilePickerAsync" => Task.FromResult<IReadOnlyList<IStorageFile>>(new[] { Create<IStorageFile, FilePicker>() }),
+                "SaveFilePickerAsync" => Task.FromResult(Create<IStorageFile, FilePicker>()),
+                _ => m.ReturnType == typeof(bool) ? true : null
+            };
         }
     }
 }
