@@ -196,8 +196,6 @@ namespace TouchstonePro.Utilities
                     }
                 }
                 // A reserved frequency inside any lockout band ends preparation with a conflict code.
-                // The flag is not reset between reserved frequencies, so once one match is
-                // found the next iteration returns the conflict.
                 if (Intermod.ReservedFrequenciesList_FrequenciesMHz.Count > 0 && Intermod.LockoutBandsList_LowerFreqMHz.Count > 0)
                 {
                     bool testValue = false;
