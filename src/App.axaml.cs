@@ -141,6 +141,7 @@ namespace TouchstonePro
                     if (112 != Device.SweepPoints)
                     {
                         await Support.ErrorMessage_RFExplorer_InvalidSweepSteps((int)Device.SweepPoints);
+                        splashScreen.Close();
                         Support.CloseAllWindows();
                         return;
                     }
