@@ -28,13 +28,13 @@ namespace TouchstonePro.Views
         }
 
         /// <summary>
-        /// The newest version published on the licence server as a "TOUCH-&lt;version&gt;" key,
-        /// or "" when the server lists none.
+        /// The newest "TOUCH-&lt;version&gt;" key in the server folder that MyLicensing.IsValidAppVersion
+        /// lists, or "" when the server lists none.
         /// </summary>
         public static async Task<string> CheckLatestVersion()
         {
             Licensor.BucketList bucketList =
-                await Licensor.ListBucketContentsAsync(Licensor.WhichAWSAccount.AWS_ACCOUNT_SELVALOR_LICENSE, "latest-app-version", "TOUCH-");
+                await Licensor.ListBucketContentsAsync(Licensor.WhichAWSAccount.AWS_ACCOUNT_SELVALOR_LICENSE, "invalid-app-version", "TOUCH-");
 
             string strLatest = "";
             foreach (string strKey in bucketList.contents)
