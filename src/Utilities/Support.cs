@@ -909,44 +909,7 @@ namespace TouchstonePro.Utilities
 					
 					if ( AppData.IsPermittedToScan )
 					{
-						// The full trace is rebuilt from Scan.Subscans rather than the
-						// accumulator, because every slice fetched in this pass was appended
-						// there.
-						Chart.TraceFrequenciesMHz.Clear();
-						Chart.TraceAmplitudesDBM.Clear();
-						foreach ( Subscan subscan_  in Scan.Subscans )
-						{
-							foreach ( double freqx_ in subscan_.FrequenciesMHz )
-							{
-								Chart.TraceFrequenciesMHz.Add( freqx_ );
-							}
-
-							foreach ( double amplx_ in subscan_.AmplitudesDBM )
-							{
-								Chart.TraceAmplitudesDBM.Add( amplx_ );
-							}
-						}
-
-						// PrevTraces acts as a ring of at most NTraceIterations traces: the oldest
-						// is dropped before the newest is added.
-						if ( Chart.PrevTraces_AmplitudesDBM.Count >= Chart.NTraceIterations )
-							Chart.PrevTraces_AmplitudesDBM.RemoveAt( 0 );
-							
-						//Keep a sequence of previous scans as numerous arrays = PrevTraces_AmplitudesDBM
-						Chart.PrevTraces_AmplitudesDBM.Add( Chart.TraceAmplitudesDBM.ToArray() );
-
-						if ( Subscan.ApplyAutoscaling )
-						{
-							double maxY_Raw = Chart.TraceAmplitudesDBM.Max( x => x);
-							// The autoscaled top is never lower than the threshold plus 10 dB, so
-							// the threshold line always stays in view.
-							Subscan.Autoscale_MaxY = Math.Max( maxY_Raw, Settings.CurrentThresholdDBM.Value + 10);
-						}
-						
-						Chart.AveragedFrequenciesMHz = new List<double>( Chart.TraceFrequenciesMHz );
-						// Averaging is done after the new trace is added to PrevTraces, so the
-						// newest scan takes part in its own average.
-						Chart.AveragedTraceAmplitudesDBM = ComputeMedianTraceAmplitudes();
+						EndOfPass();
 
 						await SpectrumChart.Update(
 										SpectrumAnalysisView.OurSpectrumChart,
@@ -969,6 +932,52 @@ namespace TouchstonePro.Utilities
 
 
 
+
+		// End of a pass (OnStartScan and ControlPanelViewModel.ToggleClicked): trace, previous traces,
+		// autoscale, average and max-hold from this pass's subscans.
+		public static void EndOfPass()
+		{
+			// The full trace is rebuilt from Scan.Subscans rather than the
+			// accumulator, because every slice fetched in this pass was appended
+			// there.
+			Chart.TraceFrequenciesMHz.Clear();
+			Chart.TraceAmplitudesDBM.Clear();
+			foreach ( Subscan subscan_  in Scan.Subscans )
+			{
+				foreach ( double freqx_ in subscan_.FrequenciesMHz )
+				{
+					Chart.TraceFrequenciesMHz.Add( freqx_ );
+				}
+
+				foreach ( double amplx_ in subscan_.AmplitudesDBM )
+				{
+					Chart.TraceAmplitudesDBM.Add( amplx_ );
+				}
+			}
+
+			// PrevTraces acts as a ring of at most NTraceIterations traces: the oldest
+			// is dropped before the newest is added.
+			if ( Chart.PrevTraces_AmplitudesDBM.Count >= Chart.NTraceIterations )
+				Chart.PrevTraces_AmplitudesDBM.RemoveAt( 0 );
+				
+			//Keep a sequence of previous scans as numerous arrays = PrevTraces_AmplitudesDBM
+			Chart.PrevTraces_AmplitudesDBM.Add( Chart.TraceAmplitudesDBM.ToArray() );
+
+			if ( Subscan.ApplyAutoscaling )
+			{
+				double maxY_Raw = Chart.TraceAmplitudesDBM.Max( x => x);
+				// The autoscaled top is never lower than the threshold plus 10 dB, so
+				// the threshold line always stays in view.
+				Subscan.Autoscale_MaxY = Math.Max( maxY_Raw, Settings.CurrentThresholdDBM.Value + 10);
+			}
+			
+			Chart.AveragedFrequenciesMHz = new List<double>( Chart.TraceFrequenciesMHz );
+			// Averaging is done after the new trace is added to PrevTraces, so the
+			// newest scan takes part in its own average.
+			Chart.AveragedTraceAmplitudesDBM = ComputeMedianTraceAmplitudes();
+			Chart.MaxholdFrequenciesMHz = new List<double>( Chart.TraceFrequenciesMHz );
+			Chart.MaxholdTraceAmplitudesDBM = ComputeMaxholdTraceAmplitudes();
+		}
 
 		public static void OnStopScan()
 		{

@@ -1,7 +1,5 @@
 using System;
-using System.Collections.Generic;
 using System.ComponentModel;
-using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Rfe.SpectrumAnalyzer;
@@ -153,23 +151,7 @@ namespace TouchstonePro.ViewModels
                 if (!AppData.IsPermittedToScan)
                     break;
 
-                // End of a pass, as in Support.OnStartScan: the trace from this pass's subscans,
-                // the ring of previous traces, the average and the max-hold.
-                Chart.TraceFrequenciesMHz = Scan.Subscans.SelectMany(s => s.FrequenciesMHz).ToList();
-                Chart.TraceAmplitudesDBM = Scan.Subscans.SelectMany(s => s.AmplitudesDBM).ToList();
-
-                if (Chart.PrevTraces_AmplitudesDBM.Count >= Chart.NTraceIterations)
-                    Chart.PrevTraces_AmplitudesDBM.RemoveAt(0);
-                Chart.PrevTraces_AmplitudesDBM.Add(Chart.TraceAmplitudesDBM.ToArray());
-
-                if (Subscan.ApplyAutoscaling)
-                    Subscan.Autoscale_MaxY = Math.Max(Chart.TraceAmplitudesDBM.Max(), Settings.CurrentThresholdDBM.Value + 10);
-
-                Chart.AveragedFrequenciesMHz = new List<double>(Chart.TraceFrequenciesMHz);
-                Chart.AveragedTraceAmplitudesDBM = Support.ComputeMedianTraceAmplitudes();
-                Chart.MaxholdFrequenciesMHz = new List<double>(Chart.TraceFrequenciesMHz);
-                Chart.MaxholdTraceAmplitudesDBM = Support.ComputeMaxholdTraceAmplitudes();
-
+                Support.EndOfPass();
                 Subscan.Subscans_Have_Completed = true;
                 Scan.Subscans.Clear();
                 Subscan.idxAccumulator = 0;
