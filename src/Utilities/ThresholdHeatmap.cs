@@ -195,7 +195,7 @@ public class ThresholdHeatmap
                     // The weight is truncated to an int, so fractional dBm values are lost. Every
                     // reading below the threshold lands on -120, which is the darkest colour in
                     // the gradient.
-                    values[iValueIndex++] = new WeightedPoint(x, y, w);
+                    values[iValueIndex++] = new WeightedPoint(x, ROWS_HEATMAP - 1 - y, w);   // row 0 (newest) at the top
                 }
             }
 

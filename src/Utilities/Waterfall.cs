@@ -141,7 +141,7 @@ namespace TouchstonePro.Utilities
                     for (int iCol = 0; iCol < iNCOLS; iCol++)
                     {
                         iX = iCol;
-                        iY = iRow;
+                        iY = ROWS_HEATMAP - 1 - iRow;   // row 0 (newest) at the top
                         // The amplitude is truncated toward zero to an int, so -87.9 dBm becomes
                         // weight -87. The colour scale follows the weight range of the whole grid.
                         iPower = (int)s_aadMaxMatrix[iRow][iCol];
