@@ -1,0 +1,150 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
+using Avalonia.Headless;
+using Avalonia.Headless.XUnit;
+using Avalonia.Input;
+using Avalonia.LogicalTree;
+using LiveChartsCore.Defaults;
+using LiveChartsCore.SkiaSharpView;
+using LiveChartsCore.SkiaSharpView.Avalonia;
+using TouchstonePro.Models;
+using TouchstonePro.Utilities;
+using TouchstonePro.ViewModels;
+using TouchstonePro.Views;
+using Xunit;
+using Chart = TouchstonePro.Models.Chart;
+
+namespace TouchstonePro.Tests
+{
+    public class SpectrumAnalysisTests
+    {
+        static void ClickToggle(Window win)
+        {
+            var tb = win.GetLogicalDescendants().OfType<ControlPanel>().Single().Find<ToggleButton>("StartStopToggleButton");
+            Point p = tb.TranslatePoint(new Point(tb.Bounds.Width / 2, tb.Bounds.Height / 2), win).Value;
+            win.MouseDown(p, MouseButton.Left);
+            win.MouseUp(p, MouseButton.Left);
+        }
+
+        [AvaloniaFact]
+        public async Task Toggle_ScansPasses_AverageMaxholdAndWaterfallRowAtTop()
+        {
+            var win = await SpectrumScanTests.OpenMainWindow();
+            var vm = ControlPanelViewModel._viewModel;
+            vm.ShowMaxHold = true;
+
+            ClickToggle(win);
+            Assert.True(vm.IsScanning);
+            Assert.False(vm.IsFrequencyEditable);
+            await SpectrumScanTests.Until(() => Chart.PrevTraces_AmplitudesDBM.Count >= 2);
+            await Task.Delay(200);
+
+            Assert.Equal(Chart.TraceAmplitudesDBM.Count, Chart.AveragedTraceAmplitudesDBM.Count);
+            Assert.All(Chart.TraceAmplitudesDBM.Zip(Chart.MaxholdTraceAmplitudesDBM), t => Assert.True(t.Second >= t.First));
+            Assert.All(Chart.AveragedTraceAmplitudesDBM.Zip(Chart.MaxholdTraceAmplitudesDBM), t => Assert.True(t.Second >= t.First));
+            var spectrum = SpectrumAnalysisView.OurSpectrumChart.Series.OfType<LineSeries<ObservablePoint>>();
+            Assert.Contains(spectrum, s => s.Values?.Count() == Chart.MaxholdTraceAmplitudesDBM.Count && s.Values.Max(p => p.Y) == Chart.MaxholdTraceAmplitudesDBM.Max());
+            var cells = ((HeatSeries<WeightedPoint>)SpectrumAnalysisView.OurWaterfallChart.Series.Single()).Values;
+            Assert.True(cells.Where(c => c.Y == 199).Max(c => c.Weight) > -70);   // newest row, at the top, holds the carriers
+            Assert.Equal(-100, cells.Where(c => c.Y == 0).Max(c => c.Weight));     // the bottom row is still the empty start
+
+            ClickToggle(win);
+            await SpectrumScanTests.Until(() => !vm.IsScanning);
+            Assert.False(vm.IsScanning);
+            Assert.False(AppData.IsPermittedToScan);
+            vm.ShowMaxHold = false;
+
+            var resolution = win.GetLogicalDescendants().OfType<ControlPanel>().Single().Find<ComboBox>("CboResolution");
+            resolution.SelectedIndex = 1;
+            Assert.Equal(ResolutionMode.HiRes, Settings.CurrentResolutionMode);
+            resolution.SelectedIndex = 0;
+            Assert.Equal(ResolutionMode.LoRes, Settings.CurrentResolutionMode);
+        }
+
+        [AvaloniaFact]
+        public async Task Toggle_StartsNothingUnlessRegistered()
+        {
+            var win = await SpectrumScanTests.OpenMainWindow();
+            AppData.RegistrationStatus = 0;
+            Scan.Subscans.Clear();
+
+            ClickToggle(win);
+            await Task.Delay(200);
+
+            Assert.False(ControlPanelViewModel._viewModel.IsScanning);
+            Assert.False(AppData.IsPermittedToScan);
+            Assert.Empty(Scan.Subscans);
+            ClickToggle(win);
+        }
+
+        [AvaloniaTheory]
+        [InlineData(0)]
+        [InlineData(1)]
+        [InlineData(2)]
+        public async Task Toggle_ScansTheRangeOfTheSelectedTab(int tab)
+        {
+            var win = await SpectrumScanTests.OpenMainWindow();
+            (Settings.CurrentStartFreqMHz, Settings.CurrentStopFreqMHz) = (500, 560);
+            win.GetLogicalDescendants().OfType<TabControl>().Single().SelectedIndex = tab;
+            Tuple<double, double> range = tab switch
+            {
+                1 => ((MonitoredFrequenciesViewModel)MonitoredFrequenciesView.OurAccumulatedSubscanTrace.DataContext).ModeStartStopMhz(),
+                2 => ((MonitoredBandsViewModel)MonitoredBandsView.OurAccumulatedSubscanTrace.DataContext).ModeStartStopMhz(),
+                _ => new(500, 560)
+            };
+            var sa = SpectrumAnalysisViewModel._ourSpectrumAnalysisViewModel;
+
+            ClickToggle(win);
+            await SpectrumScanTests.Until(() => sa.ModeStartStopMhz().Equals(range));
+            ClickToggle(win);
+
+            Assert.Equal(range, sa.ModeStartStopMhz());
+            Assert.Equal(range.Item1, SpectrumAnalysisViewModel.Subscan_ActualStartMHz - 2.8 * (Scan.Subscans.Count - 1), 3);
+            if (tab > 0)
+                Assert.Equal(range, new Tuple<double, double>(Settings.MonitoredStartFreqMHz.Value, Settings.MonitoredStopFreqMHz.Value));
+            win.GetLogicalDescendants().OfType<TabControl>().Single().SelectedIndex = 0;
+            (Settings.CurrentStartFreqMHz, Settings.CurrentStopFreqMHz) = (470, 600);
+        }
+
+        [AvaloniaTheory]
+        [InlineData("AveragedTrace")]
+        [InlineData("DensityChart")]
+        [InlineData("DensityChart.Trace")]
+        [InlineData("DeltaTrace")]
+        [InlineData("ThresholdChart")]
+        [InlineData("ThresholdHeatmap")]
+        public void ChartUtilities_DrawTheTraceOfChart(string utility)
+        {
+            (Settings.CurrentStartFreqMHz, Settings.CurrentStopFreqMHz, Settings.CurrentThresholdDBM, Settings.CurrentScanMode) = (470, 600, -80, ScanMode.SpectrumAnalysis);
+            var freqs = Enumerable.Range(0, 224).Select(i => 470 + i * 130 / 223d).ToList();
+            var amps = freqs.Select(f => Math.Abs(f - 507.2) < 0.6 ? -60d : -100).ToList();
+            (Chart.TraceFrequenciesMHz, Chart.TraceAmplitudesDBM) = (freqs, amps);
+            (Chart.AveragedFrequenciesMHz, Chart.AveragedTraceAmplitudesDBM) = (freqs, amps);
+            (Chart.ReferenceFrequenciesMHz, Chart.ReferenceTraceAmplitudesDBM) = (freqs, amps.Select(a => a - 5).ToList());
+            var chart = new CartesianChart();
+
+            switch (utility)
+            {
+                case "AveragedTrace": AveragedTrace.Update(chart); break;
+                case "DensityChart": DensityChart.PrepDensityMap(chart); Assert.True(DensityChart.ShowDensityMap(chart)); break;
+                case "DensityChart.Trace": DensityChart.PrepSpectrumTrace(chart); DensityChart.UpdateSpectrumTrace(chart); break;
+                case "DeltaTrace": DeltaTrace.PrepSpectrumTrace(chart); DeltaTrace.Update(chart); break;
+                case "ThresholdChart": ThresholdChart.PrepSpectrumTrace(chart); ThresholdChart.UpdateTraces(chart); break;
+                case "ThresholdHeatmap": ThresholdHeatmap.PrepHeatmap(chart); Assert.True(ThresholdHeatmap.ShowHeatmap(chart)); break;
+            }
+
+            var values = chart.Series.SelectMany(s => s.Values.Cast<object>()).ToList();
+            Assert.NotEmpty(values);
+            if (utility.Contains("Heatmap"))
+                Assert.Contains(values, v => v is WeightedPoint { Y: 199, Weight: -60 });   // newest row at the top
+            else if (utility == "DensityChart")
+                Assert.Contains(values, v => v is WeightedPoint { Weight: > 0 });
+            else
+                Assert.Contains(values, v => v is ObservablePoint { X: > 506 and < 508.5 } p && p.Y > -100 + (utility == "DeltaTrace" ? 120 : 0));
+        }
+    }
+}
