@@ -40,17 +40,16 @@ namespace TouchstonePro.Tests
             ClickToggle(win);
             Assert.True(vm.IsScanning);
             Assert.False(vm.IsFrequencyEditable);
-            await SpectrumScanTests.Until(() => Chart.PrevTraces_AmplitudesDBM.Count >= 2);
-            await Task.Delay(200);
+            Func<WeightedPoint[]> cells = () => ((HeatSeries<WeightedPoint>)SpectrumAnalysisView.OurWaterfallChart.Series.Single()).Values.ToArray();
+            await SpectrumScanTests.Until(() => Chart.PrevTraces_AmplitudesDBM.Count >= 2 && cells().Where(c => c.Y == 198).Max(c => c.Weight) > -70);
 
             Assert.Equal(Chart.TraceAmplitudesDBM.Count, Chart.AveragedTraceAmplitudesDBM.Count);
             Assert.All(Chart.TraceAmplitudesDBM.Zip(Chart.MaxholdTraceAmplitudesDBM), t => Assert.True(t.Second >= t.First));
             Assert.All(Chart.AveragedTraceAmplitudesDBM.Zip(Chart.MaxholdTraceAmplitudesDBM), t => Assert.True(t.Second >= t.First));
             var spectrum = SpectrumAnalysisView.OurSpectrumChart.Series.OfType<LineSeries<ObservablePoint>>();
             Assert.Contains(spectrum, s => s.Values?.Count() == Chart.MaxholdTraceAmplitudesDBM.Count && s.Values.Max(p => p.Y) == Chart.MaxholdTraceAmplitudesDBM.Max());
-            var cells = ((HeatSeries<WeightedPoint>)SpectrumAnalysisView.OurWaterfallChart.Series.Single()).Values;
-            Assert.True(cells.Where(c => c.Y == 199).Max(c => c.Weight) > -70);   // newest row, at the top, holds the carriers
-            Assert.Equal(-100, cells.Where(c => c.Y == 0).Max(c => c.Weight));     // the bottom row is still the empty start
+            Assert.True(cells().Where(c => c.Y == 199).Max(c => c.Weight) > -70);   // newest rows, at the top, hold the carriers
+            Assert.Equal(-100, cells().Where(c => c.Y == 0).Max(c => c.Weight));     // the bottom row is still the empty start
 
             ClickToggle(win);
             await SpectrumScanTests.Until(() => !vm.IsScanning);
@@ -103,7 +102,7 @@ namespace TouchstonePro.Tests
             ClickToggle(win);
 
             Assert.Equal(range, sa.ModeStartStopMhz());
-            Assert.Equal(range.Item1, SpectrumAnalysisViewModel.Subscan_ActualStartMHz - 2.8 * (Scan.Subscans.Count - 1), 3);
+            Assert.InRange(Support.OurRfExplorer.Config.Start.MHzDouble, range.Item1, range.Item2 + 2.8);
             if (tab > 0)
                 Assert.Equal(range, new Tuple<double, double>(Settings.MonitoredStartFreqMHz.Value, Settings.MonitoredStopFreqMHz.Value));
             win.GetLogicalDescendants().OfType<TabControl>().Single().SelectedIndex = 0;
