@@ -11,7 +11,7 @@ namespace TouchstonePro.Tests
 {
     public static class TestApp
     {
-        public static AppBuilder BuildAvaloniaApp() => AppBuilder.Configure<App>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
+        public static AppBuilder BuildAvaloniaApp() => AppBuilder.Configure<App>().UseSkia().UseHeadless(new AvaloniaHeadlessPlatformOptions { UseHeadlessDrawing = false });
 
         // Path of a simulated device file shipped in stubs/Rfe/ (found from the test's output folder up).
         public static string DeviceFile(string name)
