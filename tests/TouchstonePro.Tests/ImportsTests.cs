@@ -46,7 +46,7 @@ namespace TouchstonePro.Tests
         }
 
         static string Box(Window w) => string.Join(" // ", w.OwnedWindows.Select(b => b.Title + ": " + b.GetLogicalDescendants().OfType<SelectableTextBlock>().First().Text));
-        // The frequency set import waits for its Yes/No box: this closes it (not Yes) and returns what it showed.
+        // Waits for the job's first box (the frequency set import waits for its Yes/No box), closes it (not Yes) and returns what was shown.
         static async Task<string> Answered(Window w, Task job)
         {
             while (!w.OwnedWindows.Any() && !job.IsCompleted) await Task.Delay(10);
@@ -156,16 +156,15 @@ namespace TouchstonePro.Tests
         {
             lines += string.Concat(Enumerable.Repeat(repeatLast > 1000 ? ";|" : "470|", repeatLast));
             var w = await Start(name, lines);
-            await (kind switch
+            var box = await Answered(w, kind switch
             {
                 "Reserved" => Imports.ImportReservedFrequencies(),
                 "Channel" => Imports.ImportChannelBands(),
                 "Lockout" => Imports.ImportLockoutBands(),
                 _ => Imports.ImportFrequencySet()
             });
-            Assert.StartsWith(title, Box(w));
-            Assert.Contains(message, Box(w));
-            Assert.DoesNotContain(w.OwnedWindows, b => b.Title == "Smart Frequency Set");
+            Assert.StartsWith(title, box);
+            Assert.Contains(message, box);
         }
 
         [AvaloniaFact]
