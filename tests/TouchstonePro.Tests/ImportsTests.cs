@@ -170,12 +170,13 @@ namespace TouchstonePro.Tests
         [AvaloniaFact]
         public async Task Removes_FromTheMenu_EmptyTheirListsAndLabels()
         {
-            var w = await Start();
             Intermod.ReservedFrequenciesList_FrequenciesMHz.Add(470);
             Intermod.ChannelBandsList_LowerFreqMHz.Add(470);
             Intermod.ChannelBandsList_UpperFreqMHz.Add(480);
             Intermod.LockoutBandsList_LowerFreqMHz.Add(490);
             Intermod.LockoutBandsList_UpperFreqMHz.Add(500);
+            var w = await Start();
+            Assert.NotEqual("Reserved Freqs: 0", Label(w, "lblCountReservedFreqs"));
             var file = NativeMenu.GetMenu(w).Items.OfType<NativeMenuItem>().First().Menu.Items.OfType<NativeMenuItem>().ToList();
             foreach (var item in file.Where(i => i.Header.StartsWith("Remove")))
                 w.mnu_OnClick(item, EventArgs.Empty);
