@@ -4,9 +4,9 @@ using System.Threading.Tasks;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
-using Avalonia.Headless;
+using Avalonia.Automation.Peers;
+using Avalonia.Automation.Provider;
 using Avalonia.Headless.XUnit;
-using Avalonia.Input;
 using Avalonia.LogicalTree;
 using LiveChartsCore.Defaults;
 using LiveChartsCore.SkiaSharpView;
@@ -22,12 +22,11 @@ namespace TouchstonePro.Tests
 {
     public class SpectrumAnalysisTests
     {
+        // Clicks the toggle as a person would (its automation peer clicks it, so it toggles and runs its command).
         static void ClickToggle(Window win)
         {
             var tb = win.GetLogicalDescendants().OfType<ControlPanel>().Single().Find<ToggleButton>("StartStopToggleButton");
-            Point p = tb.TranslatePoint(new Point(tb.Bounds.Width / 2, tb.Bounds.Height / 2), win).Value;
-            win.MouseDown(p, MouseButton.Left);
-            win.MouseUp(p, MouseButton.Left);
+            ((IToggleProvider)ControlAutomationPeer.CreatePeerForElement(tb)).Toggle();
         }
 
         [AvaloniaFact]

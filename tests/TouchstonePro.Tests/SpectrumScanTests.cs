@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
@@ -28,10 +29,13 @@ namespace TouchstonePro.Tests
         {
             AppData.OurOperatingSystemType = OSPlatform.OSX;
             AppData.RegistrationStatus = 1;
-            AppData.IsTrialVersion = true;
+            // START checks the files a registration stores: store them, for the simulated device, in a temp folder.
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateTempSubdirectory().FullName);
+            MyLicensing.ComposePersistedLicenseKeyFolderAndFiles(AppData.WhichApp, ref AppData.LicenseKeyFolder, ref AppData.Filename_LIC, ref AppData.Filename_INFO, ref AppData.Filename_DEBUG, ref AppData.Filename_LOG, ref AppData.Filename_SERIALS);
             AppData.IsPermittedToScan = false;
             Environment.SetEnvironmentVariable("RFEXPLORER_DEVICE", TestApp.DeviceFile("device-112.txt"));
             await Support.OnLoadRfeModule();
+            MyLicensing.CreateAndStore(AppData.WhichApp, "ABCDEF123456", Device.SerialNumber);
             (Settings.CurrentThresholdDBM, Settings.CurrentScanMode, Subscan.ApplyAutoscaling) = (-80, ScanMode.SpectrumAnalysis, true);
             Settings.IsStrictestChecked = Settings.IsModerateChecked = Settings.IsLenientChecked = true;
             Monitored.StrictestFreqsMHz = new List<double> { 507.2 };

@@ -12,6 +12,7 @@ using Xunit;
 
 [assembly: AvaloniaTestApplication(typeof(TouchstonePro.Tests.TestApp))]
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: AvaloniaTestIsolation(AvaloniaTestIsolationLevel.PerAssembly)]
 
 namespace TouchstonePro.Tests
 {
