@@ -589,7 +589,7 @@ namespace TouchstonePro.Controls
                 // When the span is too small, stop moves to start plus the minimum span only if
                 // that stays below the device maximum. Otherwise nothing is stored, and the
                 // write-back below restores the previously accepted values in both boxes.
-                if (stop + Models.Device.MinSpanMHz < Models.Device.MaxFrequencyMHz )
+                if (start + Models.Device.MinSpanMHz < Models.Device.MaxFrequencyMHz )
                 {
                     Models.Settings.CurrentStartFreqMHz = (double)(decimal)_numStartFreq.Value;
                     Models.Settings.CurrentStopFreqMHz = (double)(decimal)(_numStartFreq.Value) + Models.Device.MinSpanMHz;
@@ -660,9 +660,9 @@ namespace TouchstonePro.Controls
             if (span < Models.Device.MinSpanMHz)
             {
                 // This mirrors the start handler. A too-small span pulls start down to stop minus
-                // the minimum span only if start minus that span stays above the device minimum.
+                // the minimum span only if that stays above the device minimum.
                 // Otherwise nothing is stored, and the boxes revert below.
-                if (start - Models.Device.MinSpanMHz > Models.Device.MinFrequencyMHz)
+                if (stop - Models.Device.MinSpanMHz > Models.Device.MinFrequencyMHz)
                 {
                     Models.Settings.CurrentStartFreqMHz = (double)(decimal)_numStopFreq.Value - Models.Device.MinSpanMHz;
                     Models.Settings.CurrentStopFreqMHz = (double)(decimal)_numStopFreq.Value;

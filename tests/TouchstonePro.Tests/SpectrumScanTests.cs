@@ -99,6 +99,7 @@ namespace TouchstonePro.Tests
         [AvaloniaTheory]
         [InlineData("NumStartFreq", "598", 598, 602)]   // span below 4 MHz: stop follows start
         [InlineData("NumStopFreq", "472", 468, 472)]    // span below 4 MHz: start follows stop
+        [InlineData("NumStartFreq", "958", 470, 600)]   // span below 4 MHz, start + 4 past the device: refused
         [InlineData("NumStartFreq", "240", 240, 540)]   // span above 300 MHz: stop follows start
         [InlineData("NumStopFreq", "900", 600, 900)]    // span above 300 MHz: start follows stop
         [InlineData("NumStartFreq", "100", 470, 600)]   // outside the device: refused, old values kept
