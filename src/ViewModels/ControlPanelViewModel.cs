@@ -108,6 +108,7 @@ namespace TouchstonePro.ViewModels
             {
                 Settings.MonitoredStartFreqMHz = range.Item1;
                 Settings.MonitoredStopFreqMHz = range.Item2;
+                PrepCharts.PrepAll();   // the mode's chart axis takes the range just stored
             }
 
             IsScanning = true;
