@@ -1242,7 +1242,7 @@ namespace TouchstonePro.Utilities
 		}
 
 
-		public static async void MyMessageBox( string strTitle, string strMessage, int maxWidth = 500, int maxHeight = 800  )
+		public static async Task MyMessageBox( string strTitle, string strMessage, int maxWidth = 500, int maxHeight = 800  )
 		{
 		    try 
 			{
@@ -1325,7 +1325,7 @@ namespace TouchstonePro.Utilities
 			DebugLogger.Append( strFile, iLine, strException );
 			
 			string strEx = String.Format( "File: {0}, \nLine: {1}, \nError: {2}", strFile, iLine, strException );
-			// MyMessageBox is async void and is not awaited, so this returns before the dialog is
+			// MyMessageBox is not awaited, so this returns before the dialog is
 			// closed.
 			MyMessageBox( "INTERNAL ERROR", strEx, 500, 800 );
 			return;
