@@ -807,12 +807,9 @@ namespace TouchstonePro.Utilities
 		}
 
 
-		public static async void OnStartScan()
+		// Start of a scan (OnStartScan and ControlPanelViewModel.ToggleClicked): no subscans, no traces.
+		public static void ClearTraces()
 		{
-			// The flag is set before anything else, because every step below stops as soon as it
-			// becomes false.
-			AppData.IsPermittedToScan = true;
-
 			Scan.Subscans.Clear();
 
 			Chart.TraceFrequenciesMHz.Clear();
@@ -822,6 +819,15 @@ namespace TouchstonePro.Utilities
 			Chart.MaxholdFrequenciesMHz.Clear();
 			Chart.MaxholdTraceAmplitudesDBM.Clear();
 			Chart.PrevTraces_AmplitudesDBM.Clear();
+		}
+
+		public static async void OnStartScan()
+		{
+			// The flag is set before anything else, because every step below stops as soon as it
+			// becomes false.
+			AppData.IsPermittedToScan = true;
+
+			ClearTraces();
 			
 			// reset the UI:
 			Subscan.Autoscale_MinY = Subscan.Defaultscale_MinY;

@@ -113,14 +113,7 @@ namespace TouchstonePro.ViewModels
 
             IsScanning = true;
             AppData.IsPermittedToScan = true;
-            Scan.Subscans.Clear();
-            Chart.TraceFrequenciesMHz.Clear();
-            Chart.TraceAmplitudesDBM.Clear();
-            Chart.AveragedFrequenciesMHz.Clear();
-            Chart.AveragedTraceAmplitudesDBM.Clear();
-            Chart.MaxholdFrequenciesMHz.Clear();
-            Chart.MaxholdTraceAmplitudesDBM.Clear();
-            Chart.PrevTraces_AmplitudesDBM.Clear();
+            Support.ClearTraces();
             Subscan.idxAccumulator = 0;
 
             // Same slice count as Support.OnStartScan: 112 points at 25 kHz per 2.8 MHz slice.
