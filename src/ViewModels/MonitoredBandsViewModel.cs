@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.ComponentModel;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using Avalonia.Media;
 using OxyPlot.Series;
 using TouchstonePro.Models;
@@ -15,7 +13,7 @@ namespace TouchstonePro.ViewModels;
 /// As MonitoredFrequenciesViewModel, for bands: the static list is cleared and refilled with the
 /// default bands by every constructor call.
 /// </summary>
-public class MonitoredBandsViewModel : INotifyPropertyChanged
+public class MonitoredBandsViewModel
 {
     /// <summary>
     /// Default bands: the 6 MHz UHF TV channels 14 to 34 (470 to 596 MHz).
@@ -29,23 +27,6 @@ public class MonitoredBandsViewModel : INotifyPropertyChanged
     public static List<ScatterPoint> points_Blank = new();
 
     public static ObservableCollection<MonitoredBand> MonitoredBands { get; } = new();
-
-    private volatile bool _isScanning;
-    public bool IsScanning
-    {
-        get { return _isScanning; }
-        set
-        {
-            _isScanning = value;
-            OnPropertyChanged();
-        }
-    }
-
-    public event PropertyChangedEventHandler PropertyChanged;
-    private void OnPropertyChanged([CallerMemberName] string? propertyName = null)
-    {
-        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-    }
 
     public MonitoredBandsViewModel()
     {

@@ -39,6 +39,7 @@ namespace TouchstonePro.Tests
             ClickToggle(win);
             Assert.True(vm.IsScanning);
             Assert.False(vm.IsFrequencyEditable);
+            Assert.All(win.GetLogicalDescendants().OfType<DataGrid>(), g => Assert.True(g.IsReadOnly));   // monitored lists too
             Func<WeightedPoint[]> cells = () => ((HeatSeries<WeightedPoint>)SpectrumAnalysisView.OurWaterfallChart.Series.Single()).Values.ToArray();
             await SpectrumScanTests.Until(() => Chart.PrevTraces_AmplitudesDBM.Count >= 2 && cells().Where(c => c.Y == 198).Max(c => c.Weight) > -70);
 
@@ -54,6 +55,7 @@ namespace TouchstonePro.Tests
             await SpectrumScanTests.Until(() => !vm.IsScanning);
             Assert.False(vm.IsScanning);
             Assert.False(AppData.IsPermittedToScan);
+            Assert.All(win.GetLogicalDescendants().OfType<DataGrid>(), g => Assert.False(g.IsReadOnly));
             vm.ShowMaxHold = false;
 
             var resolution = win.GetLogicalDescendants().OfType<ControlPanel>().Single().Find<ComboBox>("CboResolution");
