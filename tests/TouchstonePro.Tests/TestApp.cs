@@ -18,6 +18,9 @@ namespace TouchstonePro.Tests
 {
     public static class TestApp
     {
+        // The program's file dialogs start in Documents, which a new machine's home may lack.
+        static TestApp() => Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.Create);
+
         public static AppBuilder BuildAvaloniaApp() => AppBuilder.Configure<App>().UseSkia().UseHeadless(new AvaloniaHeadlessPlatformOptions { UseHeadlessDrawing = false })
             .With<IStorageProviderFactory>(new FilePicker());
 
