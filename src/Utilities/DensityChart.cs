@@ -228,48 +228,45 @@ namespace TouchstonePro.Utilities
                 // Column 0 is never marked, because this loop starts at 1.
                 for (nCol = 1; nCol < COLS_DENSITY; ++nCol)
                 {
-                    for (Int32 nFreq = 0; nFreq < ROWS_DENSITY; ++nFreq)
-                    {
-                        Int32 nAmp = (Int32)adAmps[nCol];
-                        if (nAmp < AMPLITUDE_LOWER)
-                            nAmp = AMPLITUDE_LOWER;
-                        else if (nAmp > AMPLITUDE_UPPER)
-                            nAmp = AMPLITUDE_UPPER;
-                        // Readings below the user's threshold are skipped, so they never add to
-                        // the heat map.
-                        if (nAmp < Models.Settings.CurrentThresholdDBM)
-                            continue;
+                    Int32 nAmp = (Int32)adAmps[nCol];
+                    if (nAmp < AMPLITUDE_LOWER)
+                        nAmp = AMPLITUDE_LOWER;
+                    else if (nAmp > AMPLITUDE_UPPER)
+                        nAmp = AMPLITUDE_UPPER;
+                    // Readings below the user's threshold are skipped, so they never add to
+                    // the heat map.
+                    if (nAmp < Models.Settings.CurrentThresholdDBM)
+                        continue;
 
-                        // Maps the clamped amplitude to a row: nAmp + 120 - 10. -110 dBm gives row
-                        // 0, -80 gives row 30, and -60 gives row 50. Anything below -110 makes the
-                        // row negative, and the call returns false here.
-                        nRow = nAmp + -1*AMPLITUDE_LOWER - 10;
-                        if (nRow < 0)
-                            return false; // raise this floor so not below zero!
-                        if(nRow >= 60)
-                            return false; // raise this ceiling!
+                    // Maps the clamped amplitude to a row: nAmp + 120 - 10. -110 dBm gives row
+                    // 0, -80 gives row 30, and -60 gives row 50. Below -108 dBm the band of rows
+                    // marked below would leave the matrix, and the call returns false here.
+                    nRow = nAmp + -1*AMPLITUDE_LOWER - 10;
+                    if (nRow - 2 < 0)
+                        return false; // raise this floor so not below zero!
+                    if(nRow + 2 >= 60)
+                        return false; // raise this ceiling!
 
-                        // Each hit marks a vertical band of rows nRow-2 to nRow+2 with +8 each. It
-                        // also marks a horizontal tail on row nRow: +6, +4 and +2 at one, two and
-                        // three columns away. The column guards keep the tail inside 0 to 111.
-                        s_aadDensityMatrix[nRow][nCol] = s_aadDensityMatrix[nRow][nCol] + 8;
-                        s_aadDensityMatrix[nRow+2][nCol] = s_aadDensityMatrix[nRow+2][nCol] + 8;
-                        s_aadDensityMatrix[nRow+1][nCol] = s_aadDensityMatrix[nRow+1][nCol] + 8;
-                        s_aadDensityMatrix[nRow-1][nCol] = s_aadDensityMatrix[nRow-1][nCol] + 8;
-                        s_aadDensityMatrix[nRow-2][nCol] = s_aadDensityMatrix[nRow-2][nCol] + 8;
-                        if (nCol > 1)
-                            s_aadDensityMatrix[nRow][nCol - 1] = s_aadDensityMatrix[nRow][nCol - 1] + 6;
-                        if (nCol > 2)
-                            s_aadDensityMatrix[nRow][nCol - 2] = s_aadDensityMatrix[nRow][nCol - 2] + 4;
-                        if (nCol > 3)
-                            s_aadDensityMatrix[nRow][nCol - 3] = s_aadDensityMatrix[nRow][nCol - 3] + 2;
-                        if (nCol < COLS_DENSITY-1-1)
-                            s_aadDensityMatrix[nRow][nCol + 1] = s_aadDensityMatrix[nRow][nCol + 1] + 6;
-                        if (nCol < COLS_DENSITY-1-2)
-                            s_aadDensityMatrix[nRow][nCol + 2] = s_aadDensityMatrix[nRow][nCol + 2] + 4;
-                        if (nCol < COLS_DENSITY-1-3)
-                            s_aadDensityMatrix[nRow][nCol + 3] = s_aadDensityMatrix[nRow][nCol + 3] + 2;
-                    }
+                    // Each hit marks a vertical band of rows nRow-2 to nRow+2 with +8 each. It
+                    // also marks a horizontal tail on row nRow: +6, +4 and +2 at one, two and
+                    // three columns away. The column guards keep the tail inside 0 to 111.
+                    s_aadDensityMatrix[nRow][nCol] = s_aadDensityMatrix[nRow][nCol] + 8;
+                    s_aadDensityMatrix[nRow+2][nCol] = s_aadDensityMatrix[nRow+2][nCol] + 8;
+                    s_aadDensityMatrix[nRow+1][nCol] = s_aadDensityMatrix[nRow+1][nCol] + 8;
+                    s_aadDensityMatrix[nRow-1][nCol] = s_aadDensityMatrix[nRow-1][nCol] + 8;
+                    s_aadDensityMatrix[nRow-2][nCol] = s_aadDensityMatrix[nRow-2][nCol] + 8;
+                    if (nCol > 1)
+                        s_aadDensityMatrix[nRow][nCol - 1] = s_aadDensityMatrix[nRow][nCol - 1] + 6;
+                    if (nCol > 2)
+                        s_aadDensityMatrix[nRow][nCol - 2] = s_aadDensityMatrix[nRow][nCol - 2] + 4;
+                    if (nCol > 3)
+                        s_aadDensityMatrix[nRow][nCol - 3] = s_aadDensityMatrix[nRow][nCol - 3] + 2;
+                    if (nCol < COLS_DENSITY-1-1)
+                        s_aadDensityMatrix[nRow][nCol + 1] = s_aadDensityMatrix[nRow][nCol + 1] + 6;
+                    if (nCol < COLS_DENSITY-1-2)
+                        s_aadDensityMatrix[nRow][nCol + 2] = s_aadDensityMatrix[nRow][nCol + 2] + 4;
+                    if (nCol < COLS_DENSITY-1-3)
+                        s_aadDensityMatrix[nRow][nCol + 3] = s_aadDensityMatrix[nRow][nCol + 3] + 2;
                 }
                 
                 UpdateDensityMap(lvChart);

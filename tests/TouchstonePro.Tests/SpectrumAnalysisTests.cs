@@ -8,6 +8,7 @@ using Avalonia.Automation.Peers;
 using Avalonia.Automation.Provider;
 using Avalonia.Headless.XUnit;
 using Avalonia.LogicalTree;
+using Avalonia.Threading;
 using LiveChartsCore.Defaults;
 using LiveChartsCore.SkiaSharpView;
 using LiveChartsCore.SkiaSharpView.Avalonia;
@@ -130,7 +131,18 @@ namespace TouchstonePro.Tests
             switch (utility)
             {
                 case "AveragedTrace": AveragedTrace.Update(chart); break;
-                case "DensityChart": DensityChart.PrepDensityMap(chart); Assert.True(DensityChart.ShowDensityMap(chart)); break;
+                case "DensityChart":
+                    DensityChart.PrepDensityMap(chart); Assert.True(DensityChart.ShowDensityMap(chart));
+                    Assert.Equal(8, ((HeatSeries<WeightedPoint>)chart.Series.Single()).Values.Where(p => p.Y == 52).Max(p => p.Weight));   // a hit's band, once
+                    var main = new MainWindow { DataContext = new MainViewModel() };
+                    AppData.m_MainWindow = main;
+                    main.Show();
+                    (Chart.AveragedTraceAmplitudesDBM, Settings.CurrentThresholdDBM) = (amps.Select(a => a > -80 ? -110d : -120).ToList(), -115);   // a hit at -110 dBm, the rest below the threshold
+                    Assert.False(DensityChart.ShowDensityMap(chart));
+                    Dispatcher.UIThread.RunJobs();
+                    Assert.Empty(main.OwnedWindows);
+                    (Chart.AveragedTraceAmplitudesDBM, Settings.CurrentThresholdDBM) = (amps, -80);
+                    break;
                 case "DensityChart.Trace": DensityChart.PrepSpectrumTrace(chart); DensityChart.UpdateSpectrumTrace(chart); break;
                 case "DeltaTrace": DeltaTrace.PrepSpectrumTrace(chart); DeltaTrace.Update(chart); break;
                 case "ThresholdChart": ThresholdChart.PrepSpectrumTrace(chart); ThresholdChart.UpdateTraces(chart); break;
