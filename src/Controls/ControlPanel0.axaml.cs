@@ -338,13 +338,13 @@ namespace TouchstonePro.Controls
                     break;
 
 
-                // Builds the text fresh from the last stored result on each click.
+                // Builds the text fresh from the set on screen (computed or imported) on each click.
                 case "btnShowFrequencySet":
                     {
                         try
                         {
                             string strMessage = "";
-                            ComposeFrequencySetMessage(ref strMessage);
+                            Utilities.Imports.ComposeFrequencySetMessage(ref strMessage);
                             DisplaySmartFrequencySet(strMessage);
                         }
                         catch (Exception e2)
@@ -885,9 +885,10 @@ namespace TouchstonePro.Controls
             ulong ulGuard = 299000ul;
 
 
-            // This replaces the result that the Show button and the set dialog read, and it
-            // happens before the monitored lists are rebuilt from it.
-            smartImdFreeTxs = ImdSharp.SmartImdFreeTxs.Calculate(myIMA.aulCandidatesHz, ulGuard);
+            // This replaces the stored result before the monitored lists, which the Show button
+            // and the set dialog read, are rebuilt from it. The reserved frequencies come first,
+            // so the set holds them and every other member is chosen free of them.
+            smartImdFreeTxs = ImdSharp.SmartImdFreeTxs.Calculate(myIMA.aulReservedHz.Concat(myIMA.aulCandidatesHz).ToArray(), ulGuard);
 
             // All four lists are cleared together so that MonitoredFreqsMHz stays exactly the
             // strictest, moderate and lenient lists appended in that order. Its count is their
@@ -930,14 +931,14 @@ namespace TouchstonePro.Controls
         }
 
         /// <summary>
-        /// While locked, generation is skipped and the dialog shows the last stored result.
+        /// While locked, generation is skipped and the dialog shows the set on screen.
         /// </summary>
         private void OnGenerateAndDisplayFrequencySet()
         {
             OnGenerateFrequencySet();
 
             string strMessage = "";
-            ComposeFrequencySetMessage(ref strMessage);
+            Utilities.Imports.ComposeFrequencySetMessage(ref strMessage);
             DisplaySmartFrequencySet(strMessage);
         }
 

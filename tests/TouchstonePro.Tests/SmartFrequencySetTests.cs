@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
@@ -95,6 +96,44 @@ namespace TouchstonePro.Tests
             Assert.False(Settings.IsGenLockChecked);
             Assert.Equal(500, Monitored.StrictestFreqsMHz[0]);
             Assert.Contains("[1] 500.000 MHz", BoxText("Smart Frequency Set", out _));
+        }
+
+        [AvaloniaFact]
+        public async Task ImportedSet_IsWhatShowAndALockedRecomputeList()
+        {
+            var panel = await Start();
+            panel.OnGenerateFrequencySet();
+            TestApp.FilePicker.PickedPath = Path.Combine(Directory.CreateTempSubdirectory().FullName, "set.csv");
+            File.WriteAllText(TestApp.FilePicker.PickedPath, ";[Smart_Frequency_Set]\n[Strictest_Stringency]\n470.1\n480.2\n[Moderate_Stringency]\n490.3\n[Lenient_Stringency]\n500.4\n");
+            var import = Imports.ImportFrequencySet();
+            while (!import.IsCompleted && !AppData.m_MainWindow.OwnedWindows.Any()) await Task.Delay(10);
+            AppData.m_MainWindow.OwnedWindows.Last().Close();
+            await import;
+            string set = string.Join(Environment.NewLine, "Strictest Stringency", "[1] 470.100 MHz", "[2] 480.200 MHz", "", "Moderate Stringency", "[1] 490.300 MHz");
+
+            Click(panel.FindControl<Button>("btnShowFrequencySet"));
+            Assert.Contains(set, BoxText("Smart Frequency Set", out _));
+            Click(panel.FindControl<Button>("btn_Generate"));   // the import locked the set
+            Assert.Contains(set, BoxText("Smart Frequency Set", out _));
+            Reset();
+        }
+
+        [AvaloniaFact]
+        public async Task Recompute_HoldsTheReservedFrequencies_TheRestChosenFreeOfThem()
+        {
+            var panel = await Start();
+            (Settings.CurrentStartFreqMHz, Settings.CurrentStopFreqMHz) = (470, 600);
+            var reserved = new[] { 502.125, 545.0, 550.5, 610.5 };
+            Intermod.ReservedFrequenciesList_FrequenciesMHz.AddRange(reserved);
+
+            Click(panel.FindControl<Button>("btn_Generate"));
+
+            Assert.All(reserved, r => Assert.Contains(r, Monitored.StrictestFreqsMHz));
+            var moderate = Monitored.StrictestFreqsMHz.Concat(Monitored.ModerateFreqsMHz).ToList();
+            Assert.True(Free(Monitored.StrictestFreqsMHz, true, true));
+            Assert.True(Free(moderate, false, true));
+            Assert.True(Free(Monitored.MonitoredFreqsMHz, false, false));
+            Reset();
         }
 
         // No product of a tier's set lands within that tier's near-hit distance; transmitters are 299 kHz apart.
