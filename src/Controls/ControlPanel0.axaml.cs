@@ -470,14 +470,16 @@ namespace TouchstonePro.Controls
 
         /// <summary>
         /// Checks each edge against the device limits, inclusive at both ends, and nothing else.
-        /// Start below stop and the span limits are left to the lost-focus handlers. A null Value
-        /// makes the double cast throw InvalidOperationException.
+        /// Start below stop and the span limits are left to the lost-focus handlers. An emptied
+        /// box gets back the last accepted value first.
         /// </summary>
         private bool ValidateStartStopFrequencies()
         {
             if( Models.AppData.IsAppExiting == true)
                 return false;
 
+            _numStartFreq.Value ??= (decimal)Models.Settings.CurrentStartFreqMHz;
+            _numStopFreq.Value ??= (decimal)Models.Settings.CurrentStopFreqMHz;
 
             double startfreq = (double)_numStartFreq.Value;
             double stopfreq = (double)_numStopFreq.Value;
@@ -502,13 +504,15 @@ namespace TouchstonePro.Controls
 
         /// <summary>
         /// The range is inclusive at both ends. Only a valid value is stored in settings. A
-        /// rejected one stays in the box, with no message and no regeneration.
+        /// rejected one stays in the box, with no message and no regeneration. An emptied box gets
+        /// back the last accepted value.
         /// </summary>
         private bool ValidateThreshold()
         {
             if (Models.AppData.IsAppExiting == true)
                 return false;
 
+            _numThreshold.Value ??= (decimal)Models.Settings.CurrentThresholdDBM;
             double threshold = (double)_numThreshold.Value;
 
             if (threshold >= Models.Settings.MinThresholdDBM && threshold <= Models.Settings.MaxThresholdDBM)
@@ -525,7 +529,7 @@ namespace TouchstonePro.Controls
         /// so an invalid entry does not stay on screen. The stated maximum span follows the
         /// resolution mode, and every mode other than LowRes uses the hi-res limit.
         /// </summary>
-        private void ErrorMessage_InvalidSettings()
+        public void ErrorMessage_InvalidSettings()
         {
             _numStartFreq.Value = (decimal)Models.Settings.CurrentStartFreqMHz;
             _numStopFreq.Value = (decimal)Models.Settings.CurrentStopFreqMHz;

@@ -46,27 +46,44 @@ namespace TouchstonePro.ViewModels
         public bool IsFrequencyEditable => !IsScanning;
 
         /// <summary>
+        /// The toggle's state: a range that cannot be scanned turns it back to Start.
+        /// </summary>
+        private bool _isToggleChecked;
+        public bool IsToggleChecked
+        {
+            get { return _isToggleChecked; }
+            set
+            {
+                _isToggleChecked = value;
+                OnPropertyChanged();
+            }
+        }
+
+        /// <summary>
         /// The checkbox sets ShowMaxHold; UpdateCharts reads the same value as IsMaxholdChecked.
         /// </summary>
         public bool ShowMaxHold { get; set; }
         public bool IsMaxholdChecked => ShowMaxHold;
 
+        /// <summary>
+        /// An emptied box keeps the last value.
+        /// </summary>
         public decimal? StartFrequency
         {
             get => (decimal?)Settings.CurrentStartFreqMHz;
-            set => Settings.CurrentStartFreqMHz = (double?)value;
+            set => Settings.CurrentStartFreqMHz = (double?)value ?? Settings.CurrentStartFreqMHz;
         }
 
         public decimal? StopFrequency
         {
             get => (decimal?)Settings.CurrentStopFreqMHz;
-            set => Settings.CurrentStopFreqMHz = (double?)value;
+            set => Settings.CurrentStopFreqMHz = (double?)value ?? Settings.CurrentStopFreqMHz;
         }
 
         public decimal? Threshold
         {
             get => (decimal?)Settings.CurrentThresholdDBM;
-            set => Settings.CurrentThresholdDBM = (double?)value;
+            set => Settings.CurrentThresholdDBM = (double?)value ?? Settings.CurrentThresholdDBM;
         }
 
         /// <summary>
@@ -104,6 +121,16 @@ namespace TouchstonePro.ViewModels
                 ScanMode.MonitoredBands => ((MonitoredBandsViewModel)MonitoredBandsView.OurAccumulatedSubscanTrace.DataContext).ModeStartStopMhz(),
                 _ => new(Settings.CurrentStartFreqMHz.Value, Settings.CurrentStopFreqMHz.Value)
             };
+            // A typed range that cannot be scanned starts no scan: the left panel's message says
+            // why, and the toggle shows Start again.
+            double span = range.Item2 - range.Item1;
+            if (Settings.CurrentScanMode == ScanMode.SpectrumAnalysis && (range.Item1 < MinFrequency || range.Item2 > MaxFrequency || span < Device.MinSpanMHz
+                || span > (Settings.CurrentResolutionMode == ResolutionMode.LoRes ? Device.MaxSpanMHz_LoRes : Device.MaxSpanMHz_HiRes)))
+            {
+                ((Controls.ControlPanel0)MainViewModel._ourControlPanel).ErrorMessage_InvalidSettings();
+                IsToggleChecked = false;
+                return;
+            }
             if (Settings.CurrentScanMode != ScanMode.SpectrumAnalysis)
             {
                 Settings.MonitoredStartFreqMHz = range.Item1;

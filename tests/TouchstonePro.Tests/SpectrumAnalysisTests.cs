@@ -67,6 +67,35 @@ namespace TouchstonePro.Tests
         }
 
         [AvaloniaFact]
+        public async Task Toggle_EmptiedBoxKeepsTheLastValue_RangeItCannotScanStartsNothing()
+        {
+            var win = await SpectrumScanTests.OpenMainWindow();
+            var panel = win.GetLogicalDescendants().OfType<ControlPanel>().Single();
+            var (start, stop) = (panel.Find<NumericUpDown>("NumStartFreq"), panel.Find<NumericUpDown>("NumStopFreq"));
+            Scan.Subscans.Clear();
+
+            start.Text = "";
+            Assert.Equal(470, Settings.CurrentStartFreqMHz);
+            (start.Text, stop.Text) = ("560", "500");
+            ClickToggle(win);
+            Dispatcher.UIThread.RunJobs();
+
+            Assert.Equal("INVALID Start/Stop Inputs", win.OwnedWindows.Single().Title);
+            Assert.False(panel.Find<ToggleButton>("StartStopToggleButton").IsChecked);
+            Assert.False(ControlPanelViewModel._viewModel.IsScanning);
+            Assert.Empty(Scan.Subscans);
+            win.OwnedWindows.Single().Close();
+
+            stop.Text = "600";
+            ClickToggle(win);
+            await SpectrumScanTests.Until(() => Scan.Subscans.Count > 0);
+            ClickToggle(win);
+            Assert.InRange(Support.OurRfExplorer.Config.Start.MHzDouble, 560, 600);
+            await SpectrumScanTests.Until(() => !ControlPanelViewModel._viewModel.IsScanning);
+            (Settings.CurrentStartFreqMHz, Settings.CurrentStopFreqMHz) = (470, 600);
+        }
+
+        [AvaloniaFact]
         public async Task Toggle_StartsNothingUnlessRegistered()
         {
             var win = await SpectrumScanTests.OpenMainWindow();

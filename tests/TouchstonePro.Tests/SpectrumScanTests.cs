@@ -103,6 +103,7 @@ namespace TouchstonePro.Tests
         [InlineData("NumStartFreq", "240", 240, 540)]   // span above 300 MHz: stop follows start
         [InlineData("NumStopFreq", "900", 600, 900)]    // span above 300 MHz: start follows stop
         [InlineData("NumStartFreq", "100", 470, 600)]   // outside the device: refused, old values kept
+        [InlineData("NumStopFreq", "", 470, 600)]       // emptied: the last accepted values come back
         public async Task StartStop_SpanIsCorrected(string box, string typed, double start, double stop)
         {
             await OpenMainWindow();
@@ -130,6 +131,8 @@ namespace TouchstonePro.Tests
             Type(box, "-90");
             Assert.Equal(-90, Settings.CurrentThresholdDBM);
             Assert.Contains(SpectrumAnalysisView.OurSpectrumChart.Series, s => s is LineSeries<ObservablePoint> l && l.Values.Count() == 2 && l.Values.All(p => p.Y == -90));
+            Type(box, "");
+            Assert.Equal((-90, -90m), (Settings.CurrentThresholdDBM, box.Value));   // emptied: the last accepted value comes back
             Settings.CurrentThresholdDBM = -80;
         }
 
