@@ -66,18 +66,34 @@ namespace TouchstonePro.ViewModels
         public bool IsMaxholdChecked => ShowMaxHold;
 
         /// <summary>
+        /// The typed Start/Stop stay here; Settings take the pair only when it can be scanned.
         /// An emptied box keeps the last value.
         /// </summary>
+        private double? _startFrequencyMHz, _stopFrequencyMHz;
         public decimal? StartFrequency
         {
-            get => (decimal?)Settings.CurrentStartFreqMHz;
-            set => Settings.CurrentStartFreqMHz = (double?)value ?? Settings.CurrentStartFreqMHz;
+            get => (decimal?)(_startFrequencyMHz ?? Settings.CurrentStartFreqMHz);
+            set { _startFrequencyMHz = (double?)value ?? _startFrequencyMHz; HandOnIfScannable(); }
         }
 
         public decimal? StopFrequency
         {
-            get => (decimal?)Settings.CurrentStopFreqMHz;
-            set => Settings.CurrentStopFreqMHz = (double?)value ?? Settings.CurrentStopFreqMHz;
+            get => (decimal?)(_stopFrequencyMHz ?? Settings.CurrentStopFreqMHz);
+            set { _stopFrequencyMHz = (double?)value ?? _stopFrequencyMHz; HandOnIfScannable(); }
+        }
+
+        /// <summary>
+        /// The typed pair goes to Settings when it lies inside the device, with a span neither under
+        /// the minimum nor over the resolution mode's maximum; false leaves Settings as they were.
+        /// </summary>
+        private bool HandOnIfScannable()
+        {
+            double start = (double)StartFrequency, stop = (double)StopFrequency, span = stop - start;
+            if (start < MinFrequency || stop > MaxFrequency || span < Device.MinSpanMHz
+                || span > (Settings.CurrentResolutionMode == ResolutionMode.LoRes ? Device.MaxSpanMHz_LoRes : Device.MaxSpanMHz_HiRes))
+                return false;
+            (Settings.CurrentStartFreqMHz, Settings.CurrentStopFreqMHz) = (start, stop);
+            return true;
         }
 
         public decimal? Threshold
@@ -115,22 +131,20 @@ namespace TouchstonePro.ViewModels
                 return;
             }
 
+            // A typed range that cannot be scanned starts no scan: the left panel's message says
+            // why, its boxes show the range Settings still hold, and the toggle shows Start again.
+            if (Settings.CurrentScanMode == ScanMode.SpectrumAnalysis && !HandOnIfScannable())
+            {
+                ((Controls.ControlPanel0)MainViewModel._ourControlPanel).ErrorMessage_InvalidSettings();
+                IsToggleChecked = false;
+                return;
+            }
             Tuple<double, double> range = Settings.CurrentScanMode switch
             {
                 ScanMode.MonitoredFreqs => ((MonitoredFrequenciesViewModel)MonitoredFrequenciesView.OurAccumulatedSubscanTrace.DataContext).ModeStartStopMhz(),
                 ScanMode.MonitoredBands => ((MonitoredBandsViewModel)MonitoredBandsView.OurAccumulatedSubscanTrace.DataContext).ModeStartStopMhz(),
                 _ => new(Settings.CurrentStartFreqMHz.Value, Settings.CurrentStopFreqMHz.Value)
             };
-            // A typed range that cannot be scanned starts no scan: the left panel's message says
-            // why, and the toggle shows Start again.
-            double span = range.Item2 - range.Item1;
-            if (Settings.CurrentScanMode == ScanMode.SpectrumAnalysis && (range.Item1 < MinFrequency || range.Item2 > MaxFrequency || span < Device.MinSpanMHz
-                || span > (Settings.CurrentResolutionMode == ResolutionMode.LoRes ? Device.MaxSpanMHz_LoRes : Device.MaxSpanMHz_HiRes)))
-            {
-                ((Controls.ControlPanel0)MainViewModel._ourControlPanel).ErrorMessage_InvalidSettings();
-                IsToggleChecked = false;
-                return;
-            }
             if (Settings.CurrentScanMode != ScanMode.SpectrumAnalysis)
             {
                 Settings.MonitoredStartFreqMHz = range.Item1;

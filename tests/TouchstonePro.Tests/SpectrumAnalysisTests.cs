@@ -7,6 +7,7 @@ using Avalonia.Controls.Primitives;
 using Avalonia.Automation.Peers;
 using Avalonia.Automation.Provider;
 using Avalonia.Headless.XUnit;
+using Avalonia.Interactivity;
 using Avalonia.LogicalTree;
 using Avalonia.Threading;
 using LiveChartsCore.Defaults;
@@ -85,6 +86,14 @@ namespace TouchstonePro.Tests
             Assert.False(ControlPanelViewModel._viewModel.IsScanning);
             Assert.Empty(Scan.Subscans);
             win.OwnedWindows.Single().Close();
+            // The left START scans the last pair the middle panel could scan, which its boxes show.
+            var cp = (Controls.ControlPanel0)MainViewModel._ourControlPanel;
+            Assert.Equal((560m, 600m), (cp.Find<NumericUpDown>("NumStartFreq").Value, cp.Find<NumericUpDown>("NumStopFreq").Value));
+            cp.btn_OnClick(cp.Find<Button>("btnStart"), new RoutedEventArgs());
+            await SpectrumScanTests.Until(() => Chart.TraceFrequenciesMHz.LastOrDefault() >= 600);
+            cp.btn_OnClick(cp.Find<Button>("btnStop"), new RoutedEventArgs());
+            Assert.InRange(Chart.TraceFrequenciesMHz.First(), 560, 560.1);
+            Scan.Subscans.Clear();
 
             stop.Text = "600";
             ClickToggle(win);
