@@ -37,14 +37,14 @@ public class PrepCharts
                 SpectrumAnalysisView.OurAveragedTrace = view.Find<LiveChartsCore.SkiaSharpView.Avalonia.CartesianChart>("LvChart8");
                 SpectrumChart.ShowEmpty(SpectrumAnalysisView.OurAveragedTrace, true);
             }
-            else if (ScanMode.MonitoredFreqs == Settings.CurrentScanMode || bApplyToAllScanModes)
+            if (ScanMode.MonitoredFreqs == Settings.CurrentScanMode || bApplyToAllScanModes)
             {
                 // History is reset before the trace is prepared, so the chart starts with no
                 // leftover data from an earlier session.
                 MonitoredFrequenciesViewModel.ResetHistory();
                 MonitoredTrace.PrepSpectrumTrace(MonitoredFrequenciesView.OurAccumulatedSubscanTrace);
             }
-            else if (ScanMode.MonitoredBands == Settings.CurrentScanMode || bApplyToAllScanModes)
+            if (ScanMode.MonitoredBands == Settings.CurrentScanMode || bApplyToAllScanModes)
             {
                 MonitoredBandsViewModel.ResetHistory();
                 MonitoredTrace.PrepSpectrumTrace(MonitoredBandsView.OurAccumulatedSubscanTrace);

@@ -229,8 +229,8 @@ namespace TouchstonePro.Utilities
                         {
                             // The peak starts at -9999 so that any real level replaces it.
                             int nPeak = -9999;
-                            // idxStop is exclusive, so the window i = 10 scans bins 7 to 12.
-                            for (int i = PK_MonitoredOurTables[m].idxStart; i < PK_MonitoredOurTables[m].idxStop; i++)
+                            // idxStop is inclusive, so the window i = 10 scans bins 7 to 13.
+                            for (int i = PK_MonitoredOurTables[m].idxStart; i <= PK_MonitoredOurTables[m].idxStop; i++)
                             {
                                 if (TouchstonePro.Models.Chart.TraceAmplitudesDBM[i] > nPeak)
                                 {
@@ -248,9 +248,9 @@ namespace TouchstonePro.Utilities
                     List<List<ScatterPoint>> points_Red_DynaAmplitudes = new();
 
                     // Only row 0 is checked, and its answer applies to every row. All rows are
-                    // expected to have history series of the same length, and at least one row
-                    // must exist.
-                    if (MonitoredFrequenciesViewModel.MonitoredFrequencies[0].Series_AmplitudeGreen.Count >=
+                    // expected to have history series of the same length. An empty table has no
+                    // rows to shift.
+                    if (nMonitoredOurTablesCount > 0 && MonitoredFrequenciesViewModel.MonitoredFrequencies[0].Series_AmplitudeGreen.Count >=
                           MonitoredFrequenciesViewModel.COLS_AMPLITUDES)
                     {
                         for (int r = 0; r < nMonitoredOurTablesCount; r++)
@@ -530,10 +530,9 @@ namespace TouchstonePro.Utilities
                         if (PK_MonitoredOurTables[m].FoundIt)
                         {
                             int nPeak = -9999;
-                            // idxStop is exclusive, so start bin 20 and stop bin 25 scan bins 20
-                            // to 24. If both ends match the same bin, nothing is scanned and the
-                            // band reports -9999.
-                            for (int i = PK_MonitoredOurTables[m].idxStart; i < PK_MonitoredOurTables[m].idxStop; i++)
+                            // idxStop is inclusive, so start bin 20 and stop bin 25 scan bins 20
+                            // to 25. If both ends match the same bin, that bin is scanned.
+                            for (int i = PK_MonitoredOurTables[m].idxStart; i <= PK_MonitoredOurTables[m].idxStop; i++)
                             {
                                 if (TouchstonePro.Models.Chart.TraceAmplitudesDBM[i] > nPeak)
                                 {
@@ -550,8 +549,8 @@ namespace TouchstonePro.Utilities
                     List<List<ScatterPoint>> PK_Queue_Red_DynaAmplitudes = new();
 
                     // Row 0 decides for every row whether the history is full, so all bands are
-                    // expected to keep series of equal length.
-                    if (MonitoredBandsViewModel.MonitoredBands[0].Series_AmplitudeGreen.Count >= MonitoredBandsViewModel.COLS_AMPLITUDES)
+                    // expected to keep series of equal length. An empty table has no rows to shift.
+                    if (nMonitoredOurTablesCount > 0 && MonitoredBandsViewModel.MonitoredBands[0].Series_AmplitudeGreen.Count >= MonitoredBandsViewModel.COLS_AMPLITUDES)
                     {
                         for (int r = 0; r < nMonitoredOurTablesCount; r++)
                         {

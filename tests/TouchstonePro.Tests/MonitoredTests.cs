@@ -5,6 +5,7 @@ using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using Avalonia.Headless.XUnit;
 using Avalonia.Media;
+using Avalonia.Threading;
 using LiveChartsCore.Defaults;
 using LiveChartsCore.SkiaSharpView;
 using TouchstonePro.Models;
@@ -75,11 +76,12 @@ namespace TouchstonePro.Tests
             Assert.Equal((-100, Colors.Green, 4, 0), (quiet.AmplitudeDbm, Colour(quiet.ProgressColor), quiet.Series_AmplitudeGreen.Single().Size, quiet.Series_AmplitudeRed.Single().Size));
         }
 
-        // One channel at 450.5 MHz (matched bin 50, window 47 to 52) and one band 450-460 MHz on a
+        // One channel at 450.5 MHz (matched bin 50, window 47 to 53) and one band 450-460 MHz on a
         // 1 MHz trace from 400 MHz with a single -50 dBm peak.
         [AvaloniaTheory]
         [InlineData(47, -50, -100)]   // lowest bin of the channel's window, below the band
-        [InlineData(52, -50, -50)]    // top of the window, inside the band
+        [InlineData(53, -50, -50)]    // top of the window, inside the band
+        [InlineData(59, -100, -50)]   // the band's stop bin (matched bin 59)
         [InlineData(46, -100, -100)]  // below the window
         [InlineData(54, -100, -50)]   // above the window, inside the band
         [InlineData(62, -100, -100)]  // above the band
@@ -100,6 +102,45 @@ namespace TouchstonePro.Tests
 
             Assert.Equal(channelDbm, MonitoredFrequenciesViewModel.MonitoredFrequencies[0].AmplitudeDbm);
             Assert.Equal(bandDbm, MonitoredBandsViewModel.MonitoredBands[0].AmplitudeDbm);
+        }
+
+        [AvaloniaFact]
+        public async Task EmptyTables_PassOpensNoErrorBox()
+        {
+            var main = new MainWindow { DataContext = new MainViewModel() };
+            AppData.m_MainWindow = main;
+            main.Show();
+            MonitoredFrequenciesViewModel.MonitoredFrequencies.Clear();
+            MonitoredBandsViewModel.MonitoredBands.Clear();
+            Trace(400, 1, 100, (50, -50));
+
+            Subscan.Subscans_Have_Completed = true;
+            await UpdateCharts.MonitoredFrequencies();
+            Subscan.Subscans_Have_Completed = true;
+            await UpdateCharts.MonitoredBands();
+
+            Dispatcher.UIThread.RunJobs();
+            Assert.Empty(main.OwnedWindows);
+            main.Close();
+        }
+
+        [AvaloniaFact]
+        public void PrepAllForEveryMode_ResetsBothMonitoredHistories()
+        {
+            Settings.CurrentScanMode = ScanMode.MonitoredFreqs;
+            new SpectrumAnalysisView();
+            new MonitoredFrequenciesView();
+            new MonitoredBandsView();
+            var f = MonitoredFrequenciesViewModel.MonitoredFrequencies[0];
+            var b = MonitoredBandsViewModel.MonitoredBands[0];
+            (f.AmplitudeDbm, f.Series_AmplitudeGreen) = (-50, new() { new OxyPlot.Series.ScatterPoint(0, 10, 4, 0) });
+            (b.AmplitudeDbm, b.Series_AmplitudeGreen) = (-50, new() { new OxyPlot.Series.ScatterPoint(0, 10, 4, 0) });
+
+            Settings.CurrentScanMode = ScanMode.SpectrumAnalysis;
+            PrepCharts.PrepAll(true);
+
+            Assert.Equal((-130, 0), (f.AmplitudeDbm, f.Series_AmplitudeGreen.Count));
+            Assert.Equal((-130, 0), (b.AmplitudeDbm, b.Series_AmplitudeGreen.Count));
         }
 
         [AvaloniaFact]
