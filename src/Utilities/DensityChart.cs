@@ -431,6 +431,7 @@ namespace TouchstonePro.Utilities
                 lvChart.Series = new ISeries[]
                 {
                     spectrum,
+                    thresholdLine,
                 };
             }
             catch (Exception exception)

@@ -193,8 +193,9 @@ namespace TouchstonePro.Utilities
                             points[n] = new ObservablePoint(ph, ph2);
                         }
                     }
-                    catch (System.Exception)
+                    catch (System.Exception ex)
                     {
+                        Support.MyException(Support.__FILE__(), Support.__LINE__(), ex.Message);
                         return;
                     }
                         lineSeriesAverage.Values = points;
@@ -346,9 +347,10 @@ namespace TouchstonePro.Utilities
 
                     try
                     {
-                        // Series are assigned only inside this branch, so the array chosen depends
-                        // on which display flags are set. Each array lists the series in a fixed
-                        // order, with the threshold line and frequency-set dots after the traces.
+                        // The array chosen depends on which display flags are set. Each array lists
+                        // the series in a fixed order, with the threshold line and frequency-set dots
+                        // after the traces. The max-hold series is in every array; it stays empty
+                        // unless bShowMaxholdTrace is set.
                         if(!(bShowAccumulatingSubscans && bShowLastTrace && bShowAverageTrace))
                         {
                             if(bShowAccumulatingSubscans && bShowLastTrace)
@@ -356,7 +358,7 @@ namespace TouchstonePro.Utilities
                                 // lineSeriesLowBandEdge is included only in the combinations that
                                 // show accumulating subscans. It stays empty unless the HiRes and
                                 // point-count condition above held.
-                                lvChart.Series = new ISeries[] { lineSeriesAccumulatingSubscans, lineSeriesLowBandEdge, lineSeriesLastTrace, lineSeriesThreshold, lineSeriesMonitoredSet, lineSeriesPrimarySet, lineSeriesSecondarySet };
+                                lvChart.Series = new ISeries[] { lineSeriesAccumulatingSubscans, lineSeriesLowBandEdge, lineSeriesLastTrace, lineSeriesMaxHold, lineSeriesThreshold, lineSeriesMonitoredSet, lineSeriesPrimarySet, lineSeriesSecondarySet };
                             }
                             else if(bShowAccumulatingSubscans && bShowAverageTrace && bShowMaxholdTrace)
                             {
@@ -364,28 +366,32 @@ namespace TouchstonePro.Utilities
                             }
                             else if(bShowAccumulatingSubscans && bShowAverageTrace)
                             {
-                                lvChart.Series = new ISeries[] { lineSeriesAccumulatingSubscans, lineSeriesLowBandEdge, lineSeriesAverage, lineSeriesThreshold, lineSeriesMonitoredSet, lineSeriesPrimarySet, lineSeriesSecondarySet };
+                                lvChart.Series = new ISeries[] { lineSeriesAccumulatingSubscans, lineSeriesLowBandEdge, lineSeriesAverage, lineSeriesMaxHold, lineSeriesThreshold, lineSeriesMonitoredSet, lineSeriesPrimarySet, lineSeriesSecondarySet };
                             }
                             else if(bShowLastTrace && bShowAverageTrace)
                             {
-                                lvChart.Series = new ISeries[] { lineSeriesLastTrace, lineSeriesAverage, lineSeriesThreshold, lineSeriesMonitoredSet, lineSeriesPrimarySet, lineSeriesSecondarySet };
+                                lvChart.Series = new ISeries[] { lineSeriesLastTrace, lineSeriesAverage, lineSeriesMaxHold, lineSeriesThreshold, lineSeriesMonitoredSet, lineSeriesPrimarySet, lineSeriesSecondarySet };
                             }
                             else if(bShowAccumulatingSubscans)
                             {
-                                lvChart.Series = new ISeries[] { lineSeriesAccumulatingSubscans, lineSeriesThreshold, lineSeriesMonitoredSet, lineSeriesPrimarySet, lineSeriesSecondarySet };
+                                lvChart.Series = new ISeries[] { lineSeriesAccumulatingSubscans, lineSeriesMaxHold, lineSeriesThreshold, lineSeriesMonitoredSet, lineSeriesPrimarySet, lineSeriesSecondarySet };
                             }
                             else if(bShowLastTrace)
                             {
-                                lvChart.Series = new ISeries[] { lineSeriesLastTrace, lineSeriesThreshold, lineSeriesMonitoredSet, lineSeriesPrimarySet, lineSeriesSecondarySet };
+                                lvChart.Series = new ISeries[] { lineSeriesLastTrace, lineSeriesMaxHold, lineSeriesThreshold, lineSeriesMonitoredSet, lineSeriesPrimarySet, lineSeriesSecondarySet };
                             }
                             else if(bShowAverageTrace)
                             {
-                                lvChart.Series = new ISeries[] { lineSeriesAverage, lineSeriesThreshold, lineSeriesMonitoredSet, lineSeriesPrimarySet, lineSeriesSecondarySet };
+                                lvChart.Series = new ISeries[] { lineSeriesAverage, lineSeriesMaxHold, lineSeriesThreshold, lineSeriesMonitoredSet, lineSeriesPrimarySet, lineSeriesSecondarySet };
                             }
                             else
                             {
-                                lvChart.Series = new ISeries[] { lineSeriesThreshold, lineSeriesMonitoredSet, lineSeriesPrimarySet, lineSeriesSecondarySet };
+                                lvChart.Series = new ISeries[] { lineSeriesMaxHold, lineSeriesThreshold, lineSeriesMonitoredSet, lineSeriesPrimarySet, lineSeriesSecondarySet };
                             }
+                        }
+                        else
+                        {
+                            lvChart.Series = new ISeries[] { lineSeriesAccumulatingSubscans, lineSeriesLowBandEdge, lineSeriesLastTrace, lineSeriesAverage, lineSeriesMaxHold, lineSeriesThreshold, lineSeriesMonitoredSet, lineSeriesPrimarySet, lineSeriesSecondarySet };
                         }
                     }
                     catch(System.Exception ex)

@@ -62,9 +62,9 @@ namespace TouchstonePro.Utilities
             else
             {
                 int iStart = 0;
-                for (int i = 0; i < iCount; i++)
+                for (int i = 0; i < iFinalCount; i++)
                 {
-                    int iEnd = iStart + iEveryNth ;
+                    int iEnd = (int)((i + 1) * dbRatioOriginalToFinal);
 
                     if (iEnd >= iCount)
                     {
@@ -78,9 +78,10 @@ namespace TouchstonePro.Utilities
                         {
                             listOutput.Add(dbMaxSoFar);
                             // Each group after the first starts on the previous group's last
-                            // sample, so neighbouring groups share one sample and span iEveryNth +
-                            // 1 samples. For example, 10 points thinned toward 4 gives a ratio of
-                            // 2.5 and groups 0..2, 2..4, 4..6.
+                            // sample, so neighbouring groups share one sample, and group i ends at
+                            // (i + 1) x ratio, so iFinalCount groups cover the input. For example,
+                            // 10 points thinned to 4 gives a ratio of 2.5 and groups 0..2, 2..5,
+                            // 5..7, 7..9.
                             iStart = iEnd;
                             break;
                         }
@@ -121,6 +122,15 @@ namespace TouchstonePro.Utilities
                     {
                         listOutput.Add ((double)TouchstonePro.Models.Settings.CurrentStopFreqMHz);
                     }
+                }
+            }
+            else
+            {
+                // Takes the first frequency of each group of the non-whole grouping in AmplitudesDBM,
+                // which starts at i x ratio, with the same cap at the stop frequency.
+                for (int i = 0; i < iFinalCount; i++)
+                {
+                    listOutput.Add(Math.Min(listInput[(int)(i * dbRatioOriginalToFinal)], (double)TouchstonePro.Models.Settings.CurrentStopFreqMHz));
                 }
             }
             return listOutput;

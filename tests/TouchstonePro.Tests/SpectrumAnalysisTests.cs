@@ -149,6 +149,44 @@ namespace TouchstonePro.Tests
             (Settings.CurrentStartFreqMHz, Settings.CurrentStopFreqMHz) = (470, 600);
         }
 
+        [AvaloniaFact]
+        public async Task SpectrumChartUpdate_DrawsTheTracesItsFlagsName()
+        {
+            (Settings.CurrentStartFreqMHz, Settings.CurrentStopFreqMHz, Settings.CurrentThresholdDBM, Settings.CurrentScanMode) = (470, 600, -80, ScanMode.SpectrumAnalysis);
+            var freqs = Enumerable.Range(0, 224).Select(i => 470 + i * 130 / 223d).ToList();
+            (Chart.TraceFrequenciesMHz, Chart.TraceAmplitudesDBM) = (freqs, freqs.Select(f => -100d).ToList());
+            (Chart.AveragedFrequenciesMHz, Chart.AveragedTraceAmplitudesDBM) = (freqs, freqs.Select(f => -90d).ToList());
+            (Chart.MaxholdFrequenciesMHz, Chart.MaxholdTraceAmplitudesDBM) = (freqs, freqs.Select(f => -60d).ToList());
+            Subscan.Count_Accumulator = 0;
+            var chart = new CartesianChart();
+            // The level of each drawn trace (last -100, average -90, max-hold -60), in series order.
+            double?[] Levels() => chart.Series.OfType<LineSeries<ObservablePoint>>().Where(s => s.Values?.Count() == 224).Select(s => s.Values.First().Y).ToArray();
+
+            await SpectrumChart.Update(chart, true, true, true);
+            Assert.Equal(new double?[] { -100, -90 }, Levels());
+            await SpectrumChart.Update(chart, false, false, false, true);
+            Assert.Equal(new double?[] { -60 }, Levels());
+            await SpectrumChart.Update(chart, false, true, false, true);
+            Assert.Equal(new double?[] { -100, -60 }, Levels());
+        }
+
+        [AvaloniaFact]
+        public void DensityChartTrace_ThinsAnUnevenAverageTo112PointsOverTheWholeSpan()
+        {
+            (Settings.CurrentStartFreqMHz, Settings.CurrentStopFreqMHz, Settings.CurrentThresholdDBM, Settings.CurrentScanMode) = (470, 600, -80, ScanMode.SpectrumAnalysis);
+            var freqs = Enumerable.Range(0, 300).Select(i => 470 + i * 130 / 299d).ToList();
+            (Chart.AveragedFrequenciesMHz, Chart.AveragedTraceAmplitudesDBM) = (freqs, freqs.Select(f => Math.Abs(f - 599.1) < 0.1 ? -60d : -100).ToList());
+            var chart = new CartesianChart();
+
+            DensityChart.PrepSpectrumTrace(chart);
+            DensityChart.UpdateSpectrumTrace(chart);
+
+            var trace = ((LineSeries<ObservablePoint>)chart.Series.First()).Values.ToList();
+            Assert.Equal(112, trace.Count);
+            Assert.InRange(trace.Last().X.Value, 598, 600);
+            Assert.Equal(-60, trace.Max(p => p.Y));   // a carrier near the top end is kept
+        }
+
         [AvaloniaTheory]
         [InlineData("AveragedTrace")]
         [InlineData("DensityChart")]
@@ -187,7 +225,7 @@ namespace TouchstonePro.Tests
                 case "ThresholdHeatmap": ThresholdHeatmap.PrepHeatmap(chart); Assert.True(ThresholdHeatmap.ShowHeatmap(chart)); break;
             }
 
-            var values = chart.Series.SelectMany(s => s.Values.Cast<object>()).ToList();
+            var values = chart.Series.SelectMany(s => s.Values?.Cast<object>() ?? []).ToList();
             Assert.NotEmpty(values);
             if (utility.Contains("Heatmap"))
                 Assert.Contains(values, v => v is WeightedPoint { Y: 199, Weight: -60 });   // newest row at the top

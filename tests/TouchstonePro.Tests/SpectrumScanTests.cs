@@ -100,6 +100,7 @@ namespace TouchstonePro.Tests
         [InlineData("NumStartFreq", "598", 598, 602)]   // span below 4 MHz: stop follows start
         [InlineData("NumStopFreq", "472", 468, 472)]    // span below 4 MHz: start follows stop
         [InlineData("NumStartFreq", "958", 470, 600)]   // span below 4 MHz, start + 4 past the device: refused
+        [InlineData("NumStopFreq", "242", 470, 600)]    // span below 4 MHz, stop - 4 past the device: refused
         [InlineData("NumStartFreq", "240", 240, 540)]   // span above 300 MHz: stop follows start
         [InlineData("NumStopFreq", "900", 600, 900)]    // span above 300 MHz: start follows stop
         [InlineData("NumStartFreq", "100", 470, 600)]   // outside the device: refused, old values kept
@@ -119,6 +120,24 @@ namespace TouchstonePro.Tests
         }
 
         [AvaloniaFact]
+        public async Task TableRows_NotScanningWithoutClearing_EmptyTheirCharts()
+        {
+            var win = await OpenMainWindow();
+            AppData.IsPermittedToScan = true;
+            MonitoredItem.PopulateRows(true, true, true, false);
+            var row = (MonitoredItem)Monitored.OurTableItems[0];
+            Assert.NotEmpty(row.Find<CartesianChart>("LvChart2").Series);
+
+            AppData.IsPermittedToScan = false;
+            MonitoredItem.PopulateRows(true, true, true, false);
+            MonitoredItem.PopulateFreqsOnly(true, true, true, false);
+
+            Assert.Empty(row.Find<CartesianChart>("LvChart1").Series);
+            Assert.Empty(row.Find<CartesianChart>("LvChart2").Series);
+            Assert.Empty(win.OwnedWindows);
+        }
+
+        [AvaloniaFact]
         public async Task Threshold_OnlyInRangeIsTaken_AndRedrawsTheLine()
         {
             await OpenMainWindow();
@@ -130,7 +149,7 @@ namespace TouchstonePro.Tests
 
             Type(box, "-90");
             Assert.Equal(-90, Settings.CurrentThresholdDBM);
-            Assert.Contains(SpectrumAnalysisView.OurSpectrumChart.Series, s => s is LineSeries<ObservablePoint> l && l.Values.Count() == 2 && l.Values.All(p => p.Y == -90));
+            Assert.Contains(SpectrumAnalysisView.OurSpectrumChart.Series, s => s is LineSeries<ObservablePoint> l && l.Values?.Count() == 2 && l.Values.All(p => p.Y == -90));
             Type(box, "");
             Assert.Equal((-90, -90m), (Settings.CurrentThresholdDBM, box.Value));   // emptied: the last accepted value comes back
             Settings.CurrentThresholdDBM = -80;
