@@ -124,10 +124,6 @@ namespace TouchstonePro.Utilities
         {
             try
             {
-                // The list is cleared before the dialog opens. Cancelling, picking a rejected file
-                // or a parse failure therefore leaves it empty or partly filled.
-                Intermod.ReservedFrequenciesList_FrequenciesMHz.Clear();
-
                 var filters = new List<FileDialogFilter>()
                 {
                     new FileDialogFilter() 
@@ -150,6 +146,10 @@ namespace TouchstonePro.Utilities
                 {
                     return;
                 }
+
+                // The list is cleared once a file is picked, so cancelling keeps it. A rejected file
+                // or a parse failure leaves it empty or partly filled.
+                Intermod.ReservedFrequenciesList_FrequenciesMHz.Clear();
 
                 FileInfo fileInfo = null;
                 string strFilePathname = result.First();
@@ -413,11 +413,6 @@ namespace TouchstonePro.Utilities
         {
             try
             {
-                // Both lists are cleared together and appended in pairs, so index i of the lower
-                // list always matches index i of the upper list.
-                Intermod.ChannelBandsList_LowerFreqMHz.Clear();
-                Intermod.ChannelBandsList_UpperFreqMHz.Clear();
-
                 var filters = new List<FileDialogFilter>()
                 {
                     new FileDialogFilter() 
@@ -440,6 +435,11 @@ namespace TouchstonePro.Utilities
                 {
                     return;
                 }
+
+                // Both lists are cleared together and appended in pairs, so index i of the lower
+                // list always matches index i of the upper list. Cancelling the dialog keeps them.
+                Intermod.ChannelBandsList_LowerFreqMHz.Clear();
+                Intermod.ChannelBandsList_UpperFreqMHz.Clear();
 
                 FileInfo fileInfo = null;
                 string strFilePathname = result.First();
@@ -486,8 +486,12 @@ namespace TouchstonePro.Utilities
                                 var aryCount = Arrays.Count();
                                 if(2 == aryCount)
                                 {
-                                    Intermod.ChannelBandsList_LowerFreqMHz.Add(double.Parse(Arrays[0], CultureInfo.InvariantCulture));
-                                    Intermod.ChannelBandsList_UpperFreqMHz.Add(double.Parse(Arrays[1], CultureInfo.InvariantCulture));
+                                    // Both values are parsed before either is added, so a value that
+                                    // does not parse leaves the two lists the same length.
+                                    double dLower = double.Parse(Arrays[0], CultureInfo.InvariantCulture);
+                                    double dUpper = double.Parse(Arrays[1], CultureInfo.InvariantCulture);
+                                    Intermod.ChannelBandsList_LowerFreqMHz.Add(dLower);
+                                    Intermod.ChannelBandsList_UpperFreqMHz.Add(dUpper);
                                 }
                                 else
                                 {
@@ -532,11 +536,6 @@ namespace TouchstonePro.Utilities
         {
             try
             {
-                // Both lists are cleared together and appended in pairs, so index i of the lower
-                // list always matches index i of the upper list.
-                Intermod.LockoutBandsList_LowerFreqMHz.Clear();
-                Intermod.LockoutBandsList_UpperFreqMHz.Clear();
-
                 var filters = new List<FileDialogFilter>()
                 {
                     new FileDialogFilter() 
@@ -559,6 +558,11 @@ namespace TouchstonePro.Utilities
                 {
                     return;
                 }
+
+                // Both lists are cleared together and appended in pairs, so index i of the lower
+                // list always matches index i of the upper list. Cancelling the dialog keeps them.
+                Intermod.LockoutBandsList_LowerFreqMHz.Clear();
+                Intermod.LockoutBandsList_UpperFreqMHz.Clear();
 
                 FileInfo fileInfo = null;
                 string strFilePathname = result.First();
@@ -605,8 +609,12 @@ namespace TouchstonePro.Utilities
                                 var aryCount = Arrays.Count();
                                 if(2 == aryCount)
                                 {
-                                    Intermod.LockoutBandsList_LowerFreqMHz.Add(double.Parse(Arrays[0], CultureInfo.InvariantCulture));
-                                    Intermod.LockoutBandsList_UpperFreqMHz.Add(double.Parse(Arrays[1], CultureInfo.InvariantCulture));
+                                    // Both values are parsed before either is added, so a value that
+                                    // does not parse leaves the two lists the same length.
+                                    double dLower = double.Parse(Arrays[0], CultureInfo.InvariantCulture);
+                                    double dUpper = double.Parse(Arrays[1], CultureInfo.InvariantCulture);
+                                    Intermod.LockoutBandsList_LowerFreqMHz.Add(dLower);
+                                    Intermod.LockoutBandsList_UpperFreqMHz.Add(dUpper);
                                 }
                                 else
                                 {

@@ -153,14 +153,37 @@ namespace TouchstonePro.Tests
             Assert.Contains(message, box);
         }
 
-        [AvaloniaFact]
-        public async Task Removes_FromTheMenu_EmptyTheirListsAndLabels()
+        static void AddOneOfEachList()
         {
             Intermod.ReservedFrequenciesList_FrequenciesMHz.Add(470);
             Intermod.ChannelBandsList_LowerFreqMHz.Add(470);
             Intermod.ChannelBandsList_UpperFreqMHz.Add(480);
             Intermod.LockoutBandsList_LowerFreqMHz.Add(490);
             Intermod.LockoutBandsList_UpperFreqMHz.Add(500);
+        }
+
+        [AvaloniaFact]
+        public async Task Imports_CancelledDialogKeepsTheListsAndLabels()
+        {
+            AddOneOfEachList();
+            var w = await Start();
+            var lists = new[] { Intermod.ReservedFrequenciesList_FrequenciesMHz, Intermod.ChannelBandsList_LowerFreqMHz, Intermod.ChannelBandsList_UpperFreqMHz, Intermod.LockoutBandsList_LowerFreqMHz, Intermod.LockoutBandsList_UpperFreqMHz };
+            var before = lists.Select(l => l.ToList()).ToList();
+
+            TestApp.FilePicker.PickedPath = null;
+            await Imports.ImportReservedFrequencies();
+            await Imports.ImportChannelBands();
+            await Imports.ImportLockoutBands();
+
+            Assert.Equal(before, lists);
+            Assert.Equal($"Reserved Freqs: {before[0].Count}", Label(w, "lblCountReservedFreqs"));
+            Assert.Empty(w.OwnedWindows);
+        }
+
+        [AvaloniaFact]
+        public async Task Removes_FromTheMenu_EmptyTheirListsAndLabels()
+        {
+            AddOneOfEachList();
             var w = await Start();
             Assert.NotEqual("Reserved Freqs: 0", Label(w, "lblCountReservedFreqs"));
             var file = NativeMenu.GetMenu(w).Items.OfType<NativeMenuItem>().First().Menu.Items.OfType<NativeMenuItem>().ToList();

@@ -32,7 +32,7 @@ namespace TouchstonePro.Tests
             return Path.Combine(dir, "stubs", "Rfe", name);
         }
 
-        // Answers the program's file dialogs (Avalonia's storage-provider factory) with the file PickedPath.
+        // Answers the program's file dialogs (Avalonia's storage-provider factory) with the file PickedPath; null cancels an open dialog.
         public class FilePicker : DispatchProxy, IStorageProviderFactory
         {
             public static string PickedPath;
@@ -40,7 +40,7 @@ namespace TouchstonePro.Tests
             protected override object Invoke(MethodInfo m, object[] a) => m.Name switch
             {
                 "get_Path" => new Uri(PickedPath),
-                "OpenFilePickerAsync" => Task.FromResult<IReadOnlyList<IStorageFile>>(new[] { Create<IStorageFile, FilePicker>() }),
+                "OpenFilePickerAsync" => Task.FromResult<IReadOnlyList<IStorageFile>>(PickedPath == null ? Array.Empty<IStorageFile>() : new[] { Create<IStorageFile, FilePicker>() }),
                 "SaveFilePickerAsync" => Task.FromResult(Create<IStorageFile, FilePicker>()),
                 _ => m.ReturnType == typeof(bool) ? true : null
             };
