@@ -99,6 +99,21 @@ namespace TouchstonePro.Tests
         }
 
         [AvaloniaFact]
+        public async Task Unlock_WithAConflictBeforeAnySet_ShowsTheErrorAndTheSetOnScreen()
+        {
+            var panel = await Start();
+            Intermod.ReservedFrequenciesList_FrequenciesMHz.Add(700);
+            Intermod.ChannelBandsList_LowerFreqMHz.Add(470); Intermod.ChannelBandsList_UpperFreqMHz.Add(600);
+            var chk = panel.FindControl<CheckBox>("chkGenLock");
+
+            chk.IsChecked = false; Click(chk);
+
+            Assert.Contains("Conflict between Reserved Frequencies and Channel Bands", BoxText("INTERMOD ERROR", out _));
+            Assert.Contains("Strictest Stringency", BoxText("Smart Frequency Set", out _));
+            Reset();
+        }
+
+        [AvaloniaFact]
         public async Task ImportedSet_IsWhatShowAndALockedRecomputeList()
         {
             var panel = await Start();
