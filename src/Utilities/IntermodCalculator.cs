@@ -264,8 +264,8 @@ namespace TouchstonePro.Utilities
 
                 if (Intermod.ChannelBandsList_LowerFreqMHz.Count > 0)
                 {
-                    // A candidate inside two overlapping channel bands is added once for each
-                    // band, so duplicates are possible.
+                    // A candidate inside two overlapping channel bands is added once, for the
+                    // first band that holds it.
                     foreach (double frequency in myFrequenciesMHz)
                     {
                         for (int num = 0; num < Intermod.ChannelBandsList_LowerFreqMHz.Count; num++)
@@ -273,6 +273,7 @@ namespace TouchstonePro.Utilities
                             if (frequency >= Intermod.ChannelBandsList_LowerFreqMHz[num] && frequency <= Intermod.ChannelBandsList_UpperFreqMHz[num])
                             {
                                 myLocalFrequenciesMHz.Add(frequency);
+                                break;
                             }
                         }
                     }

@@ -1095,9 +1095,9 @@ namespace TouchstonePro.Utilities
 		{
 			int nLen1 = strFilename.Length;
 			int nLen2 = strExtension.Length;
-			// The check tests for the extension anywhere in the name, not only at the end, so
-			// "a.csv.bak" counts as already having ".csv".
-			if ( strFilename.Contains( strExtension ) )
+			// The check tests for the extension at the end of the name, so "a.csv.bak" gets
+			// ".csv" appended.
+			if ( strFilename.EndsWith( strExtension ) )
 			{
 				return ( strFilename ); // success - already has extension
 			}
@@ -1114,7 +1114,7 @@ namespace TouchstonePro.Utilities
         {
             try
             {
-                Ping myPing = new Ping();
+                using Ping myPing = new Ping();
                 String host = "8.8.8.8";
                 byte[] buffer = new byte[32];
                 int timeout = 1000;
@@ -1144,7 +1144,7 @@ namespace TouchstonePro.Utilities
 				if ( OSPlatform.Windows == AppData.OurOperatingSystemType  )
 				{
 
-					Process process = Process.Start( new ProcessStartInfo
+					using Process process = Process.Start( new ProcessStartInfo
 					{ FileName = @"driverquery.exe", RedirectStandardOutput = true, UseShellExecute = false,
 					  CreateNoWindow  = true, WindowStyle = ProcessWindowStyle.Hidden
 					});
@@ -1163,7 +1163,7 @@ namespace TouchstonePro.Utilities
 				{
 					if ( OSPlatform.OSX == AppData.OurOperatingSystemType  )
 					{
-						Process process = Process.Start( new ProcessStartInfo
+						using Process process = Process.Start( new ProcessStartInfo
 						{ FileName = @"ls", Arguments = @"-al /dev", RedirectStandardOutput = true, UseShellExecute = false,
 						  CreateNoWindow  = true, WindowStyle = ProcessWindowStyle.Hidden
 						});

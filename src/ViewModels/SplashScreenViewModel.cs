@@ -33,7 +33,7 @@ namespace TouchstonePro.ViewModels
         }
         public void Cancel()
         {
-            _splashMessage = "Cancelling...";
+            SplashMessage = "Cancelling...";
             _cts.Cancel();
         }
         /// <summary>

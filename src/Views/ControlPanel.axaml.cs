@@ -36,6 +36,7 @@ namespace TouchstonePro.Views
             _lblMinFreq = this.FindControl<Label>("lblMinFreq");
             _lblMaxFreq = this.FindControl<Label>("lblMaxFreq");
 
+            _dispatcherTimer?.Stop();
             _dispatcherTimer = new DispatcherTimer();
             _dispatcherTimer.Tick += DispatcherTimer_Tick;
             _dispatcherTimer.Interval = new TimeSpan(0, 0, 10);
@@ -55,8 +56,8 @@ namespace TouchstonePro.Views
         private Label? _lblMaxFreq { get; set; }
 
         /// <summary>
-        /// Static and shared by every panel, and each constructor replaces it, so the tick handler
-        /// always adjusts the most recent timer.
+        /// Static and shared by every panel, and each constructor stops and replaces it, so only the
+        /// most recent timer ticks and the tick handler always adjusts it.
         /// </summary>
         private static DispatcherTimer? _dispatcherTimer { get; set; }
 
