@@ -182,8 +182,8 @@ namespace TouchstonePro.Utilities
         
    
         /// <summary>
-        /// Call this once per averaged trace. It returns false when there is no data, when an
-        /// amplitude maps outside the matrix, or on any exception.
+        /// Call this once per averaged trace. It returns false when there is no data or on any
+        /// exception. An amplitude that maps outside the matrix is skipped.
         /// </summary>
         public static bool ShowDensityMap(CartesianChart lvChart)
         {
@@ -239,22 +239,25 @@ namespace TouchstonePro.Utilities
                         continue;
 
                     // Maps the clamped amplitude to a row: nAmp + 120 - 10. -110 dBm gives row
-                    // 0, -80 gives row 30, and -60 gives row 50. Below -108 dBm the band of rows
-                    // marked below would leave the matrix, and the call returns false here.
+                    // 0, -80 gives row 30, and -60 gives row 50. Anything below -110 lies under
+                    // the matrix and is skipped here, like a reading below the threshold.
                     nRow = nAmp + -1*AMPLITUDE_LOWER - 10;
-                    if (nRow - 2 < 0)
-                        return false; // raise this floor so not below zero!
+                    if (nRow < 0)
+                        continue; // raise this floor so not below zero!
                     if(nRow + 2 >= 60)
-                        return false; // raise this ceiling!
+                        continue; // raise this ceiling!
 
                     // Each hit marks a vertical band of rows nRow-2 to nRow+2 with +8 each. It
                     // also marks a horizontal tail on row nRow: +6, +4 and +2 at one, two and
-                    // three columns away. The column guards keep the tail inside 0 to 111.
+                    // three columns away. The row and column guards keep the band inside row 0
+                    // and the tail inside 0 to 111.
                     s_aadDensityMatrix[nRow][nCol] = s_aadDensityMatrix[nRow][nCol] + 8;
                     s_aadDensityMatrix[nRow+2][nCol] = s_aadDensityMatrix[nRow+2][nCol] + 8;
                     s_aadDensityMatrix[nRow+1][nCol] = s_aadDensityMatrix[nRow+1][nCol] + 8;
-                    s_aadDensityMatrix[nRow-1][nCol] = s_aadDensityMatrix[nRow-1][nCol] + 8;
-                    s_aadDensityMatrix[nRow-2][nCol] = s_aadDensityMatrix[nRow-2][nCol] + 8;
+                    if (nRow > 0)
+                        s_aadDensityMatrix[nRow-1][nCol] = s_aadDensityMatrix[nRow-1][nCol] + 8;
+                    if (nRow > 1)
+                        s_aadDensityMatrix[nRow-2][nCol] = s_aadDensityMatrix[nRow-2][nCol] + 8;
                     if (nCol > 1)
                         s_aadDensityMatrix[nRow][nCol - 1] = s_aadDensityMatrix[nRow][nCol - 1] + 6;
                     if (nCol > 2)

@@ -213,10 +213,11 @@ namespace TouchstonePro.Tests
                     var main = new MainWindow { DataContext = new MainViewModel() };
                     AppData.m_MainWindow = main;
                     main.Show();
-                    (Chart.AveragedTraceAmplitudesDBM, Settings.CurrentThresholdDBM) = (amps.Select(a => a > -80 ? -110d : -120).ToList(), -115);   // a hit at -110 dBm, the rest below the threshold
-                    Assert.False(DensityChart.ShowDensityMap(chart));
+                    (Chart.AveragedTraceAmplitudesDBM, Settings.CurrentThresholdDBM) = (amps.Select(a => a > -80 ? -110d : -120).ToList(), -120);   // a hit at -110 dBm, the rest below the map
+                    Assert.True(DensityChart.ShowDensityMap(chart));
                     Dispatcher.UIThread.RunJobs();
                     Assert.Empty(main.OwnedWindows);
+                    Assert.Equal(8, ((HeatSeries<WeightedPoint>)chart.Series.Single()).Values.Where(p => p.Y == 1).Max(p => p.Weight));   // its band's rows inside the map, redrawn
                     (Chart.AveragedTraceAmplitudesDBM, Settings.CurrentThresholdDBM) = (amps, -80);
                     break;
                 case "DensityChart.Trace": DensityChart.PrepSpectrumTrace(chart); DensityChart.UpdateSpectrumTrace(chart); break;
