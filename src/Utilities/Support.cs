@@ -146,14 +146,14 @@ namespace TouchstonePro.Utilities
 				values2[i] = randomGen.Next(0,10);
 			}
 			
-			ColumnSeries<double> blueColumn1 = new ColumnSeries<double>();
-			blueColumn1.IsHoverable = false;
-			blueColumn1.Values = values1;
-			blueColumn1.Stroke = null;
+			ColumnSeries<double> backgroundColumn = new ColumnSeries<double>();
+			backgroundColumn.IsHoverable = false;
+			backgroundColumn.Values = values1;
+			backgroundColumn.Stroke = null;
 			// A faint full-height column is drawn behind each value column; IgnoresBarPosition
 			// makes the two overlap instead of sitting side by side.
-			blueColumn1.Fill = new SolidColorPaint(new SKColor(30, 30, 30, 30));	
-			blueColumn1.IgnoresBarPosition = true;;
+			backgroundColumn.Fill = new SolidColorPaint(new SKColor(30, 30, 30, 30));	
+			backgroundColumn.IgnoresBarPosition = true;
 			
 			ColumnSeries<double> blueColumn2 = new ColumnSeries<double>();
 			blueColumn2.Values = values2;
@@ -163,7 +163,7 @@ namespace TouchstonePro.Utilities
 			
 			lvChart.Series = new ColumnSeries<double>[]
 			{
-				blueColumn1 , 
+				backgroundColumn , 
 				blueColumn2	
 			};
 			
@@ -194,12 +194,12 @@ namespace TouchstonePro.Utilities
 				values2H[i] = randomGen.Next(0, 10);
 			}		
 			
-			RowSeries<double> blueRow1 = new RowSeries<double>();
-			blueRow1.IsHoverable = false;
-			blueRow1.Values = values1H;
-			blueRow1.Stroke = null;
-			blueRow1.Fill = new SolidColorPaint(new SKColor(30, 30, 30, 30));	
-			blueRow1.IgnoresBarPosition = true;
+			RowSeries<double> backgroundRow = new RowSeries<double>();
+			backgroundRow.IsHoverable = false;
+			backgroundRow.Values = values1H;
+			backgroundRow.Stroke = null;
+			backgroundRow.Fill = new SolidColorPaint(new SKColor(30, 30, 30, 30));	
+			backgroundRow.IgnoresBarPosition = true;
 			
 			RowSeries<double> blueRow2 = new RowSeries<double>();
 			blueRow2.Values = values2H;
@@ -209,7 +209,7 @@ namespace TouchstonePro.Utilities
 			
 			lvChart.Series = new RowSeries<double>[]
 			{
-				blueRow1,
+				backgroundRow,
 				blueRow2
 			};
 
@@ -234,8 +234,7 @@ namespace TouchstonePro.Utilities
 		public static void OnTestNone()
 		{
 			int nStart = Monitored.TableData.Count;
-			Monitored monitoredRow = new Monitored();
-			monitoredRow = null;
+			Monitored monitoredRow = null;
 			
 			Monitored.TableData.Add(monitoredRow);
 			int nStop = Monitored.TableData.Count;
@@ -389,10 +388,10 @@ namespace TouchstonePro.Utilities
 				DebugLogger.Append(string.Format("OnLoadRfeModule::Serial #: {0}", Device.SerialNumber ) );
 	
 
-				Device.MinFrequencyMHz = (double)OurRfExplorer.ActiveRadioModule.Model.MinFreq().MHzDouble;
+				Device.MinFrequencyMHz = OurRfExplorer.ActiveRadioModule.Model.MinFreq().MHzDouble;
 				DebugLogger.Append(string.Format("OnLoadRfeModule::Min Frequency (MHz): {0}",  Device.MinFrequencyMHz ) );
 
-				Device.MaxFrequencyMHz = (double)OurRfExplorer.ActiveRadioModule.Model.MaxFreq().MHzDouble;
+				Device.MaxFrequencyMHz = OurRfExplorer.ActiveRadioModule.Model.MaxFreq().MHzDouble;
 				DebugLogger.Append(string.Format("OnLoadRfeModule::Max Frequency (MHz): {0}",  Device.MaxFrequencyMHz ) );
 				
 				Device.SweepPoints = OurRfExplorer.Config.SweepPoints;
@@ -596,15 +595,13 @@ namespace TouchstonePro.Utilities
 
 				Config config = rfExplorer.Config;
 				
-			    var rbr = config.Rbw ?? default(Frequency);
-
-				Frequency rbw = rbr;
+				Frequency rbw = config.Rbw ?? default(Frequency);
 				
-				DspMode dspMode2 = rfExplorer.DspMode ?? default(DspMode);
+				DspMode dspMode = rfExplorer.DspMode ?? default(DspMode);
 				
-				var inputStageX =  rfExplorer.InputStage ?? default(InputStage);
+				var inputStage =  rfExplorer.InputStage ?? default(InputStage);
 				
-				var trakEnable2 =rfExplorer.TrackingStatus ?? default(TrackingStatus);
+				var trackingStatus =rfExplorer.TrackingStatus ?? default(TrackingStatus);
 
 				// Requesting a new sweep to RF Explorer device
             	using ( Sweep firstSweep = rfExplorer.WaitForNextSweep() ) // This option allows sweep to be automatically freed after being used
@@ -837,12 +834,12 @@ namespace TouchstonePro.Utilities
 			MonitoredItem.ClearAllRows();
 			Charts.ShowMonitoredFrequencyLabels();
 
-			double dStep_General = ( Settings.CurrentStopFreqMHz.Value - Settings.CurrentStartFreqMHz.Value );
+			double dSpanMHz = ( Settings.CurrentStopFreqMHz.Value - Settings.CurrentStartFreqMHz.Value );
 			
 			// Number of 2.8 MHz slices needed to cover the band, from 112 points per slice at a 25
 			// kHz step. Example: 470 to 600 MHz is 130e6 / 25000 / 112 = 46.4, truncated to 46,
 			// plus 1 gives 47 slices.
-			int iNSubscans = (int)((dStep_General * 1e6) / 25000 / 112) + 1;
+			int iNSubscans = (int)((dSpanMHz * 1e6) / 25000 / 112) + 1;
 
 			// The outer loop runs until IsPermittedToScan is cleared, either by OnStopScan or by a
 			// device error in a subscan call.
@@ -874,7 +871,7 @@ namespace TouchstonePro.Utilities
 						// start + 2.8n to start + 2.8(n+1), and the last slice may run past the
 						// stop frequency.
 						double dStart = (double)(( 2.8 * iSubscan ) + Settings.CurrentStartFreqMHz);
-						double dStop = (double)(dStart + 2.8);
+						double dStop = dStart + 2.8;
 
 						// GetSubscan_Real returns null once scanning has been revoked; the check
 						// that follows breaks out before the result is used.
@@ -980,7 +977,7 @@ namespace TouchstonePro.Utilities
 			Chart.AveragedFrequenciesMHz = new List<double>( Chart.TraceFrequenciesMHz );
 			// Averaging is done after the new trace is added to PrevTraces, so the
 			// newest scan takes part in its own average.
-			Chart.AveragedTraceAmplitudesDBM = ComputeMedianTraceAmplitudes();
+			Chart.AveragedTraceAmplitudesDBM = ComputeAveragedTraceAmplitudes();
 			Chart.MaxholdFrequenciesMHz = new List<double>( Chart.TraceFrequenciesMHz );
 			Chart.MaxholdTraceAmplitudesDBM = ComputeMaxholdTraceAmplitudes();
 		}
@@ -994,32 +991,31 @@ namespace TouchstonePro.Utilities
 
 
 		// This function can be used instead for SMOOTHING !!!
-		public static List<double> ComputeMedianTraceAmplitudes()
+		public static List<double> ComputeAveragedTraceAmplitudes()
 		{
-			List<double> dMedian = new List<double>();
+			List<double> dAveraged = new List<double>();
 
 			switch ( Chart.PrevTraces_AmplitudesDBM.Count )
 			{
 				// With zero or one stored trace there is nothing to average, so a copy of the
 				// current trace is returned.
 				case 0:   //no data
-					dMedian = new List<double>( Chart.TraceAmplitudesDBM );
+					dAveraged = new List<double>( Chart.TraceAmplitudesDBM );
 					break;
 				case 1:   // single array
-					dMedian = new List<double>( Chart.TraceAmplitudesDBM );
+					dAveraged = new List<double>( Chart.TraceAmplitudesDBM );
 					break;
-				// Despite the name, this is the point-by-point mean over all stored traces.
+				// This is the point-by-point mean over all stored traces.
 				// Example: -80, -70 and -90 dBm give -80 dBm.
 				default:  //multiple arrays == SMOOTHING!
 					int nPoints = Chart.TraceAmplitudesDBM.Count;
 					int nTraces = Chart.PrevTraces_AmplitudesDBM.Count;
 
-					dMedian = new List<double>( Chart.TraceAmplitudesDBM );
+					dAveraged = new List<double>( Chart.TraceAmplitudesDBM );
 					
 					for ( int iIndex = 0; iIndex < nPoints; ++iIndex )
 					{
 						double dSum = 0.0f;
-						double dMedVal = 0.0f;
 						
 						for ( int jIter = 0; jIter < nTraces; ++jIter )
 						{
@@ -1027,14 +1023,13 @@ namespace TouchstonePro.Utilities
 							// indexing past its end throws.
 							dSum +=  Chart.PrevTraces_AmplitudesDBM[jIter][iIndex] ;
 						}
-						dMedVal = dSum / (double)nTraces ;
 						
-						dMedian[iIndex] = dMedVal;
+						dAveraged[iIndex] = dSum / nTraces;
 					}
 					break;
 			}
 			
-			return dMedian;
+			return dAveraged;
 		}
 		public static List<double> ComputeMaxholdTraceAmplitudes()
 		{
@@ -1102,8 +1097,7 @@ namespace TouchstonePro.Utilities
 				return ( strFilename ); // success - already has extension
 			}
 			
-			string strNewFilename = String.Format( "{0}{1}", strFilename, strExtension );
-			return ( strNewFilename );
+			return ( String.Format( "{0}{1}", strFilename, strExtension ) );
 		}
 		
 		
@@ -1344,16 +1338,14 @@ namespace TouchstonePro.Utilities
 		
 		public static Stringency GetStringency(string strMonitoredFreqMHz)
 		{
-			double dStringency = 0.0f;
 			// Double.Parse uses the current culture and throws on text that is not a number.
 			double dMonitoredFreq_MHz = Double.Parse( strMonitoredFreqMHz );
 			foreach ( double freqX in Monitored.StrictestFreqsMHz )
 			{
-				dStringency = freqX;
 				// Exact double equality is used, so the parsed text must match a listed frequency
 				// exactly. The first list to match wins, in the order Strictest, Moderate,
 				// Lenient.
-				if ( dStringency == dMonitoredFreq_MHz )
+				if ( freqX == dMonitoredFreq_MHz )
 				{
 					return ( Stringency.Strictest );
 				}
@@ -1361,9 +1353,7 @@ namespace TouchstonePro.Utilities
 
 			foreach ( double freqX in Monitored.ModerateFreqsMHz )
 			{
-				dStringency = freqX;
-
-				if ( dStringency == dMonitoredFreq_MHz )
+				if ( freqX == dMonitoredFreq_MHz )
 				{
 					return ( Stringency.Moderate );
 				}
@@ -1371,9 +1361,7 @@ namespace TouchstonePro.Utilities
 
 			foreach ( double freqX in Monitored.LenientFreqsMHz )
 			{
-				dStringency = freqX;
-
-				if ( dStringency == dMonitoredFreq_MHz )
+				if ( freqX == dMonitoredFreq_MHz )
 				{
 					return ( Stringency.Lenient );
 				}
@@ -1403,8 +1391,8 @@ namespace TouchstonePro.Utilities
 
 				// The first point is taken as the minimum, which holds only when the dots are
 				// stored in ascending X order.
-				WeightedPoint ptDot2 = dotValues.ElementAt(0);
-				fx = (double)ptDot2.X;
+				WeightedPoint ptFirstDot = dotValues.ElementAt(0);
+				fx = (double)ptFirstDot.X;
 				
 			}
 			catch ( Exception ex )
@@ -1432,8 +1420,8 @@ namespace TouchstonePro.Utilities
 
 				// The last point is taken as the maximum, which holds only when the dots are
 				// stored in ascending X order.
-				WeightedPoint ptDot2 = dotValues.ElementAt(nDotCount-1);
-				fx = (double)ptDot2.X;
+				WeightedPoint ptLastDot = dotValues.ElementAt(nDotCount-1);
+				fx = (double)ptLastDot.X;
 			}
 			catch ( Exception ex )
 			{
