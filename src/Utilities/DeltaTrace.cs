@@ -44,7 +44,7 @@ namespace TouchstonePro.Utilities
             _referenceTraceAmplitudesDBM.Clear();
 
             // Define the horizontal axis (frequency)
-            var xxAxis = new Axis
+            var xAxis = new Axis
             {
                 MinLimit = Models.Settings.CurrentStartFreqMHz,
                 MaxLimit = Models.Settings.CurrentStopFreqMHz,
@@ -62,7 +62,7 @@ namespace TouchstonePro.Utilities
 
             // The vertical axis labels are transparent because the plotted values are offset dBm
             // and bar heights, not readable signal levels.
-            var yyAxis = new Axis
+            var yAxis = new Axis
             {            
                 MinLimit = 20,
                 MaxLimit = 65,
@@ -80,23 +80,23 @@ namespace TouchstonePro.Utilities
             };
 
             // Update horizontal (frequency) labels and name
-            xxAxis.NameTextSize = 14;
-            xxAxis.NamePaint = new SolidColorPaint(s_gray)
+            xAxis.NameTextSize = 14;
+            xAxis.NamePaint = new SolidColorPaint(s_gray)
             {
                 FontFamily = "Roboto",
                 SKFontStyle = new SKFontStyle(SKFontStyleWeight.Normal, SKFontStyleWidth.Normal, SKFontStyleSlant.Upright)
             };
 
             // Update vertical (amplitude) labels and name
-            yyAxis.NameTextSize = 14;
-            yyAxis.NamePaint = new SolidColorPaint(s_gray)
+            yAxis.NameTextSize = 14;
+            yAxis.NamePaint = new SolidColorPaint(s_gray)
             {
                 FontFamily = "Roboto",
                 SKFontStyle = new SKFontStyle(SKFontStyleWeight.Normal, SKFontStyleWidth.Normal, SKFontStyleSlant.Upright)
             };
 
-            lvChart.XAxes = new List<Axis> { xxAxis };
-            lvChart.YAxes = new List<Axis> { yyAxis };
+            lvChart.XAxes = new List<Axis> { xAxis };
+            lvChart.YAxes = new List<Axis> { yAxis };
 
             return true;
         }
@@ -144,8 +144,8 @@ namespace TouchstonePro.Utilities
                 var aveDBM = DataCondensor.AmplitudesDBM(Models.Chart.AveragedTraceAmplitudesDBM, 112);
                 var aveFreqs = DataCondensor.FreqsMHz(Models.Chart.AveragedFrequenciesMHz, 112);
 
-                var maxKernel = new LineSeries<ObservablePoint>();
-                var minKernel = new LineSeries<ObservablePoint>();
+                var referenceTrace = new LineSeries<ObservablePoint>();
+                var liveTrace = new LineSeries<ObservablePoint>();
                 var lowerGreen = new ColumnSeries<ObservablePoint>();
                 var upperRed = new ColumnSeries<ObservablePoint>();
 
@@ -176,15 +176,15 @@ namespace TouchstonePro.Utilities
                         return;
                     }
 
-                    maxKernel.Values = points;
-                    maxKernel.Fill = new SolidColorPaint(new SKColor(150, 150, 150, 80));
-                    maxKernel.GeometryFill = null;
-                    maxKernel.GeometryStroke = null;
-                    maxKernel.Stroke = new SolidColorPaint(new SKColor(150, 150, 150, 80)) { StrokeThickness = 1f };
+                    referenceTrace.Values = points;
+                    referenceTrace.Fill = new SolidColorPaint(new SKColor(150, 150, 150, 80));
+                    referenceTrace.GeometryFill = null;
+                    referenceTrace.GeometryStroke = null;
+                    referenceTrace.Stroke = new SolidColorPaint(new SKColor(150, 150, 150, 80)) { StrokeThickness = 1f };
 
                     // An empty label keeps the reference trace out of the tooltip, so only the
                     // live trace gives a readout.
-                    maxKernel.YToolTipLabelFormatter = (chartPoint) =>
+                    referenceTrace.YToolTipLabelFormatter = (chartPoint) =>
                     {
                         return "";
                     };
@@ -196,7 +196,6 @@ namespace TouchstonePro.Utilities
                 }
 
                 // Add the averaged values to a chart data series
-                minKernel = new LineSeries<ObservablePoint>();
                 try
                 {
                     var count = aveFreqs.Count;
@@ -216,13 +215,13 @@ namespace TouchstonePro.Utilities
                         return;
                     }
 
-                    minKernel.Values = points;
-                    minKernel.Fill = null;
-                    minKernel.GeometryFill = null;
-                    minKernel.GeometryStroke = null;
-                    minKernel.Stroke = new SolidColorPaint(SKColors.Lime) { StrokeThickness = 1f };
+                    liveTrace.Values = points;
+                    liveTrace.Fill = null;
+                    liveTrace.GeometryFill = null;
+                    liveTrace.GeometryStroke = null;
+                    liveTrace.Stroke = new SolidColorPaint(SKColors.Lime) { StrokeThickness = 1f };
 
-                    minKernel.YToolTipLabelFormatter = (chartPoint) =>
+                    liveTrace.YToolTipLabelFormatter = (chartPoint) =>
                     {
                         // SecondaryValue is the frequency in MHz and PrimaryValue is the shifted
                         // amplitude, that is, dBm plus 120.
@@ -237,7 +236,6 @@ namespace TouchstonePro.Utilities
                 }
 
                 // Add the Lower chart data series
-                lowerGreen = new ColumnSeries<ObservablePoint>();
                 try
                 {
                     var count = aveFreqs.Count;
@@ -253,19 +251,19 @@ namespace TouchstonePro.Utilities
                             // extra 20 makes the bar reach past the axis floor by exactly the
                             // difference. For example, live -70 against reference -75 gives 5, so
                             // the bar is 25 and shows 5 units above the bottom.
-                            var yy = aveDBM[ndx] - _referenceTraceAmplitudesDBM[ndx];
-                            var yy2 = 0.0;
+                            var delta = aveDBM[ndx] - _referenceTraceAmplitudesDBM[ndx];
+                            var barHeight = 0.0;
 
-                            if (yy > 0)
+                            if (delta > 0)
                             {
-                                yy2 = System.Math.Abs(yy) + 20;
+                                barHeight = System.Math.Abs(delta) + 20;
                             }
                             else
                             {
-                                yy2 = 0;
+                                barHeight = 0;
                             }
 
-                            points[ndx] = new ObservablePoint(xx, yy2);
+                            points[ndx] = new ObservablePoint(xx, barHeight);
                         }
                     }
                     catch (Exception)
@@ -292,8 +290,6 @@ namespace TouchstonePro.Utilities
                 }
 
                 // Add the Upper chart data series
-                upperRed = new ColumnSeries<ObservablePoint>();
-
                 try
                 {
                     var count = aveFreqs.Count;
@@ -303,22 +299,22 @@ namespace TouchstonePro.Utilities
                         for (var ndx = 0; ndx < count; ndx++)
                         {
                             var xx = aveFreqs[ndx];
-                            var yy = aveDBM[ndx] - _referenceTraceAmplitudesDBM[ndx];
-                            double yy2;
+                            var delta = aveDBM[ndx] - _referenceTraceAmplitudesDBM[ndx];
+                            double barHeight;
 
                             // This mirrors the previous series for drops below the reference. For
                             // example, live -78 against reference -70 gives -8, so the bar is 28
                             // and shows 8 units above the bottom.
-                            if (yy < 0)
+                            if (delta < 0)
                             {
-                                yy2 = System.Math.Abs(yy) + 20;
+                                barHeight = System.Math.Abs(delta) + 20;
                             }
                             else
                             {
-                                yy2 = 0;
+                                barHeight = 0;
                             }
 
-                            points[ndx] = new ObservablePoint(xx, yy2);
+                            points[ndx] = new ObservablePoint(xx, barHeight);
                         }
                     }
                     catch (Exception)
@@ -346,8 +342,8 @@ namespace TouchstonePro.Utilities
                 // trace and the bars appear over it.
                 lvChart.Series = new ISeries[]
                 {
-                    maxKernel,
-                    minKernel,
+                    referenceTrace,
+                    liveTrace,
                     lowerGreen,
                     upperRed,
                 };

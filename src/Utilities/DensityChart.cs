@@ -190,7 +190,7 @@ namespace TouchstonePro.Utilities
             Int32 nTraceFreqs = 112;
             Int32 nRow = 0;
             Int32 nCol = 0;
-            Double[] adAmps = new Double[112];
+            Double[] adAmps = new Double[nTraceFreqs];
 
             try
             {
@@ -244,7 +244,7 @@ namespace TouchstonePro.Utilities
                     nRow = nAmp + -1*AMPLITUDE_LOWER - 10;
                     if (nRow < 0)
                         continue; // raise this floor so not below zero!
-                    if(nRow + 2 >= 60)
+                    if(nRow + 2 >= ROWS_DENSITY)
                         continue; // raise this ceiling!
 
                     // Each hit marks a vertical band of rows nRow-2 to nRow+2 with +8 each. It
@@ -276,7 +276,6 @@ namespace TouchstonePro.Utilities
             }
             catch (Exception exception)
             {
-                string.Format("*** ERROR: {0}", exception.Message.ToString());
                 Support.MyException(Support.__FILE__(), Support.__LINE__(), exception.Message);
                 return false;
             }
@@ -295,7 +294,6 @@ namespace TouchstonePro.Utilities
             WeightedPoint[] aoWP = new WeightedPoint[COLS_DENSITY * ROWS_DENSITY];
             var nCol = 0;
             var nRow = 0;
-            var nIntensity = 0;
             var ptr = 0;
             
             try
@@ -328,10 +326,7 @@ namespace TouchstonePro.Utilities
                 {
                     for (nCol = 0; nCol < COLS_DENSITY; nCol += 1)
                     {
-                        var col = nCol;
-                        var row = nRow;
-                        var intensity = (int)s_aadDensityMatrix[nRow][nCol];
-                        aoWP[ptr++] = new WeightedPoint(col, row, intensity);
+                        aoWP[ptr++] = new WeightedPoint(nCol, nRow, (int)s_aadDensityMatrix[nRow][nCol]);
                     }
                 }
 
@@ -342,7 +337,6 @@ namespace TouchstonePro.Utilities
             }
             catch (Exception exception)
             {
-                string.Format("*** ERROR: {0}", exception.Message);
                 Support.MyException(Support.__FILE__(), Support.__LINE__(), exception.Message);
                 return false;
             }

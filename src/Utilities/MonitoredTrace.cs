@@ -82,7 +82,7 @@ public class MonitoredTrace
         {
             Color = s_gray,
             FontFamily = "Roboto",
-            SKFontStyle = new SKFontStyle(400, 5, 0)
+            SKFontStyle = new SKFontStyle(SKFontStyleWeight.Normal, SKFontStyleWidth.Normal, SKFontStyleSlant.Upright)
         };
 
         yAxis.NameTextSize = 14;
@@ -91,7 +91,7 @@ public class MonitoredTrace
         {
             Color = s_gray,
             FontFamily = "Roboto",
-            SKFontStyle = new SKFontStyle(400, 5, 0)
+            SKFontStyle = new SKFontStyle(SKFontStyleWeight.Normal, SKFontStyleWidth.Normal, SKFontStyleSlant.Upright)
         };
 
         #endregion cosmetics
@@ -131,9 +131,9 @@ public class MonitoredTrace
                 liveSpectrum.YToolTipLabelFormatter =
                       (chartPoint) => chartPoint.Coordinate.SecondaryValue.ToString("F2") + ", " + chartPoint.Coordinate.PrimaryValue.ToString("F0");
             }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
-                Support.MyException(ex1.Message);
+                Support.MyException(ex.Message);
                 return;
             }
             // Create the threshold trace
@@ -159,9 +159,9 @@ public class MonitoredTrace
                         (int)Settings.MonitoredStopFreqMHz.Value + 1);
                 else return;
             }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
-                Support.MyException(ex1.Message);
+                Support.MyException(ex.Message);
                 return;
             }
 
@@ -173,9 +173,9 @@ public class MonitoredTrace
                 liveThreshold
             };
         }
-        catch (Exception ex1)
+        catch (Exception ex)
         {
-            Support.MyException(ex1.Message);
+            Support.MyException(ex.Message);
             return;
         }
     }

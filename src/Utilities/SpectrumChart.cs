@@ -33,8 +33,7 @@ namespace TouchstonePro.Utilities
         /// </summary>
         static Func<double, string> formatFuncX = x =>
         {
-            string s = string.Format("{0:0.000}", x);
-            return s;
+            return string.Format("{0:0.000}", x);
         };
 
         /// <summary>
@@ -102,10 +101,7 @@ namespace TouchstonePro.Utilities
 
                 });
 
-                var ObscuringVisualElements = visuals;
-                // VisualElements must be assigned after Prep has run on this chart, as the
-                // existing note says.
-                lvChart.VisualElements = ObscuringVisualElements; // NOTE: This needs to be added here, and not in Prep(), for some reason.
+                lvChart.VisualElements = visuals; // NOTE: This needs to be added here, and not in Prep(), for some reason.
 
                 LineSeries<ObservablePoint> lineSeriesAccumulatingSubscans = new LineSeries<ObservablePoint>();
                 try
@@ -188,9 +184,10 @@ namespace TouchstonePro.Utilities
                     {
                         for (int n = 0; n < nCount; n++)
                         {
-                            double ph = TouchstonePro.Models.Chart.AveragedFrequenciesMHz[n];
-                            double ph2 = TouchstonePro.Models.Chart.AveragedTraceAmplitudesDBM[n];
-                            points[n] = new ObservablePoint(ph, ph2);
+                            points[n] = new ObservablePoint(
+                                TouchstonePro.Models.Chart.AveragedFrequenciesMHz[n],
+                                TouchstonePro.Models.Chart.AveragedTraceAmplitudesDBM[n]
+                            );
                         }
                     }
                     catch (System.Exception ex)
@@ -228,9 +225,10 @@ namespace TouchstonePro.Utilities
                     {
                         for (int n = 0; n < nCount; n++)
                         {
-                            double ph = TouchstonePro.Models.Chart.MaxholdFrequenciesMHz[n];
-                            double ph2 = TouchstonePro.Models.Chart.MaxholdTraceAmplitudesDBM[n];
-                            points[n] = new ObservablePoint(ph, ph2);
+                            points[n] = new ObservablePoint(
+                                TouchstonePro.Models.Chart.MaxholdFrequenciesMHz[n],
+                                TouchstonePro.Models.Chart.MaxholdTraceAmplitudesDBM[n]
+                            );
                         }
                     }
                     catch (System.Exception ex)

@@ -126,14 +126,14 @@ namespace TouchstonePro.Utilities
                 };
 
                 // Create unfiltered trace line series:
-                var maxHoldValues = CalcValues(frequencies, data, false);
-                if (maxHoldValues == null)
+                var unfilteredValues = CalcValues(frequencies, data, false);
+                if (unfilteredValues == null)
                 {
                     return;
                 }
-                var maxHoldSeries = new LineSeries<ObservablePoint>
+                var unfilteredSeries = new LineSeries<ObservablePoint>
                 {
-                    Values = maxHoldValues,
+                    Values = unfilteredValues,
                     Fill = null,
                     GeometryFill = null,
                     GeometryStroke = null,
@@ -141,23 +141,23 @@ namespace TouchstonePro.Utilities
                     YToolTipLabelFormatter = (chartPoint) => $"{chartPoint.Coordinate.SecondaryValue.ToString("F2")}, {chartPoint.Coordinate.PrimaryValue.ToString("F0")}"
                 };
 
-                // Create area mask line series:
-                var maskSeries = new LineSeries<ObservablePoint>();
+                // Create threshold line series:
+                var thresholdSeries = new LineSeries<ObservablePoint>();
                 if (Settings.CurrentScanMode == ScanMode.FullRange)
                 {
                     // The settings values are nullable and are truncated to whole MHz. A null
                     // value throws, and the catch block below handles it.
-                    CreateThresholdLineSeries(ref maskSeries, (int)Settings.CurrentStartFreqMHz!, (int)Settings.CurrentStopFreqMHz!);
+                    CreateThresholdLineSeries(ref thresholdSeries, (int)Settings.CurrentStartFreqMHz!, (int)Settings.CurrentStopFreqMHz!);
                 }
                 else if (ScanMode.MonitoredFreqs == Settings.CurrentScanMode)
                 {
-                    CreateThresholdLineSeries(ref maskSeries, (int)Settings.MonitoredStartFreqMHz!, (int)Settings.MonitoredStopFreqMHz!);
+                    CreateThresholdLineSeries(ref thresholdSeries, (int)Settings.MonitoredStartFreqMHz!, (int)Settings.MonitoredStopFreqMHz!);
                 }
                 else if (ScanMode.MonitoredBands == Settings.CurrentScanMode)
                 {
                     // Band monitoring uses the same monitored start/stop range as frequency
                     // monitoring.
-                    CreateThresholdLineSeries(ref maskSeries, (int)Settings.MonitoredStartFreqMHz!, (int)Settings.MonitoredStopFreqMHz!);
+                    CreateThresholdLineSeries(ref thresholdSeries, (int)Settings.MonitoredStartFreqMHz!, (int)Settings.MonitoredStopFreqMHz!);
                 }
                 else
                 {
@@ -172,8 +172,8 @@ namespace TouchstonePro.Utilities
                 lvChart.Series = new ISeries[]
                 {
                     activeSeries,
-                    maxHoldSeries,
-                    maskSeries
+                    unfilteredSeries,
+                    thresholdSeries
                 };
             }
             catch (Exception ex)

@@ -42,8 +42,6 @@ public class ThresholdHeatmap
     {
         int iHMapSamples = 112;   // each column is a frequency across the entire span
 
-        int iROWS_HEATMAP = ROWS_HEATMAP;
-
         try
         {
             // Program data structures //
@@ -52,35 +50,34 @@ public class ThresholdHeatmap
 
             // Every row has to exist with all its columns before UpdateHeatmap reads
             // s_aadMaxMatrix[y][x], or that read would throw.
-            for (int iRow = 0; iRow < iROWS_HEATMAP; iRow++)
+            for (int iRow = 0; iRow < ROWS_HEATMAP; iRow++)
             {
-                List<double> Row = new List<double>();
-                s_aadMaxMatrix.Add(Row);
+                s_aadMaxMatrix.Add(new List<double>());
             }
 
-            for (int i = 0; i < iROWS_HEATMAP; i++)
+            for (int i = 0; i < ROWS_HEATMAP; i++)
             {
                 for (int j = 0; j < iHMapSamples; j++)              // alter columns
                 {
                     // Starting every cell at -120 makes an empty history draw as black, the same
                     // colour as a reading below the threshold.
-                    s_aadMaxMatrix[i].Add((double)-120);            // picked near the lowest possible
+                    s_aadMaxMatrix[i].Add(-120.0);            // picked near the lowest possible
                 }
             }
 
-            var YAxes = new Axis
+            var yAxis = new Axis
             {
                 LabelsPaint = new SolidColorPaint(SKColors.Transparent)
             };
 
-            var XAxes = new Axis
+            var xAxis = new Axis
             {
                 LabelsPaint = new SolidColorPaint(SKColors.Transparent),
                 Padding = new Padding(5, 0, 5, 0)
             };
 
-            lvChart.XAxes = new List<Axis> { XAxes };
-            lvChart.YAxes = new List<Axis> { YAxes };
+            lvChart.XAxes = new List<Axis> { xAxis };
+            lvChart.YAxes = new List<Axis> { yAxis };
 
             UpdateHeatmap(lvChart, iHMapSamples);
         }
@@ -96,7 +93,6 @@ public class ThresholdHeatmap
     static public bool ShowHeatmap(CartesianChart lvChart)
     {
         int iHMapSamples = 112;   // each column is a frequency across the entire span
-        int iROWS_HEATMAP = ROWS_HEATMAP;
 
         // With no averaged trace yet there is nothing to condense, so the grid is left as it is.
         if (Chart.AveragedTraceAmplitudesDBM.Count == 0) { return false; }
@@ -123,14 +119,14 @@ public class ThresholdHeatmap
                 // to be a valid signal...
 
                 if (amplitude < Settings.CurrentThresholdDBM)
-                    amplitude = (double)-120;
+                    amplitude = -120.0;
 
                 row.Add(amplitude);
             }
 
             // replace the first row //
 
-            s_aadMaxMatrix.RemoveAt(iROWS_HEATMAP - 1);  // remove last list from here
+            s_aadMaxMatrix.RemoveAt(ROWS_HEATMAP - 1);  // remove last list from here
             // Inserting at index 0 and dropping the last row keeps the matrix at exactly
             // ROWS_HEATMAP rows, so the newest sweep is row 0 and the oldest falls off the end.
             s_aadMaxMatrix.Insert(0, row);               // put new list at the top
@@ -209,10 +205,8 @@ public class ThresholdHeatmap
 
             lvChart.Series = new HeatSeries<WeightedPoint>[] { hs };
         }
-        catch (Exception ex)
+        catch (Exception)
         {
-            _ = $"*** ERROR: {ex.Message}";
-
             return false;
         }
 

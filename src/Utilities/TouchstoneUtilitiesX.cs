@@ -195,11 +195,11 @@ namespace TouchstonePro.Utilities
             {
                 if (LogFilename.Length < 5) return;
                 // The entry spans several lines, and only the first carries the timestamp.
-                string strBig = String.Format("File: {0}, \nLine: {1}, \nError: {2}", strFile, iLine, strMessage);
+                string strEntry = String.Format("File: {0}, \nLine: {1}, \nError: {2}", strFile, iLine, strMessage);
                 using (StreamWriter strw = File.AppendText(LogFilename))
                 {
 
-                    strw.WriteLine("[" + DateTime.Now.ToString() +  "]" + '\t' + strBig);
+                    strw.WriteLine("[" + DateTime.Now.ToString() +  "]" + '\t' + strEntry);
                 }
 
             }

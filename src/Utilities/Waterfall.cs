@@ -25,7 +25,6 @@ namespace TouchstonePro.Utilities
         public static bool Prep(CartesianChart lvChart)
         {
             int iNCOLS = 112;
-            int iNROWS = ROWS_HEATMAP;
             try
             {
                 s_aadMaxMatrix.Clear();
@@ -72,22 +71,20 @@ namespace TouchstonePro.Utilities
         public static bool Show(CartesianChart lvChart)
         {
             int iNCOLS = 112;
-            int iNROWS = ROWS_HEATMAP;
             // With no averaged data yet the matrix is left unchanged and false is returned.
             if (Models.Chart.AveragedTraceAmplitudesDBM.Count == 0) return false;
 
             // Both sweeps are condensed to 112 points to match iNCOLS. If fewer than 112 come
             // back, the indexing below throws and is reported through the catch.
-            var adMags = DataCondensor.AmplitudesDBM(Models.Chart.AveragedTraceAmplitudesDBM, 112);
-            var adFreqsMHz = DataCondensor.FreqsMHz(Models.Chart.AveragedFrequenciesMHz, 112);
+            var adMags = DataCondensor.AmplitudesDBM(Models.Chart.AveragedTraceAmplitudesDBM, iNCOLS);
+            var adFreqsMHz = DataCondensor.FreqsMHz(Models.Chart.AveragedFrequenciesMHz, iNCOLS);
 
             try
             {
                 List<double> adNewData = new List<double>();
                 for (int iCol = 0; iCol < iNCOLS; iCol++)
                 {
-                    double dAmpDBM = (double)adMags[iCol];
-                    adNewData.Add(dAmpDBM);
+                    adNewData.Add(adMags[iCol]);
                 }
                 // Dropping the last row before inserting keeps the matrix at exactly ROWS_HEATMAP
                 // rows, so the newest sweep is row 0 and the oldest falls off. This assumes Prep
@@ -155,9 +152,8 @@ namespace TouchstonePro.Utilities
                 series.PointPadding = new Padding(-1, -1, -1, -1);
                 lvChart.Series = new HeatSeries<WeightedPoint>[] { series };
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                var s = String.Format("*** ERROR: {0}", e.Message);
                 return false;
             }
             return true;
