@@ -195,13 +195,11 @@ namespace TouchstonePro.Utilities
 
                                 iCounter_LineId = iCounter_LineId + 1;
 
-                                var StrFreq = strItem;
-
                                 // InvariantCulture makes '.' the decimal point whatever the
                                 // regional settings are. A value that does not parse throws and is
                                 // handled by the catch below, and the values added before it stay
                                 // in the list.
-                                Intermod.ReservedFrequenciesList_FrequenciesMHz.Add(double.Parse(StrFreq, CultureInfo.InvariantCulture));
+                                Intermod.ReservedFrequenciesList_FrequenciesMHz.Add(double.Parse(strItem, CultureInfo.InvariantCulture));
                             }
                         }
                     }
@@ -217,11 +215,11 @@ namespace TouchstonePro.Utilities
 
             var iCounter = 1;
             var strListMessage = "";
-            foreach (var iFreq in Intermod.ReservedFrequenciesList_FrequenciesMHz)
+            foreach (var dFreq in Intermod.ReservedFrequenciesList_FrequenciesMHz)
             {
                 // "#.000" drops a leading zero: 0.5 is shown as ".500", and 145.2 is shown as
                 // "145.200". Numbering starts at 1.
-                var strLine = string.Format("[{0}] {1} MHz", iCounter++, iFreq.ToString("#.000"));
+                var strLine = string.Format("[{0}] {1} MHz", iCounter++, dFreq.ToString("#.000"));
                 strListMessage += strLine + Environment.NewLine;
             }
 
@@ -483,8 +481,7 @@ namespace TouchstonePro.Utilities
                                 // 100.5 and 200.25. A minus sign inside a value adds parts to the
                                 // split, so the count is no longer 2 and the file is rejected.
                                 var Arrays = strItem.Split('-');
-                                var aryCount = Arrays.Count();
-                                if(2 == aryCount)
+                                if(2 == Arrays.Count())
                                 {
                                     // Both values are parsed before either is added, so a value that
                                     // does not parse leaves the two lists the same length.
@@ -515,7 +512,7 @@ namespace TouchstonePro.Utilities
             try
             {
                 var strMessage = "";
-                int iNItems = (int) Intermod.ChannelBandsList_LowerFreqMHz.Count;
+                int iNItems = Intermod.ChannelBandsList_LowerFreqMHz.Count;
                 for(int i = 0; i < iNItems; ++ i)
                 {
                     // Numbering here starts at 0, unlike the reserved-frequency list, which starts
@@ -606,8 +603,7 @@ namespace TouchstonePro.Utilities
                                 // 100.5 and 200.25. A minus sign inside a value adds parts to the
                                 // split, so the count is no longer 2 and the file is rejected.
                                 var Arrays = strItem.Split('-');
-                                var aryCount = Arrays.Count();
-                                if(2 == aryCount)
+                                if(2 == Arrays.Count())
                                 {
                                     // Both values are parsed before either is added, so a value that
                                     // does not parse leaves the two lists the same length.
@@ -636,7 +632,7 @@ namespace TouchstonePro.Utilities
             }
 
             var strListMessage = "";
-            int iNItems = (int) Intermod.LockoutBandsList_LowerFreqMHz.Count;
+            int iNItems = Intermod.LockoutBandsList_LowerFreqMHz.Count;
             for(int i = 0; i < iNItems; ++ i)
             {
                 var strLine = string.Format("[{0}] {1}-{2} MHz", i, Intermod.LockoutBandsList_LowerFreqMHz[i].ToString("#.000"), Intermod.LockoutBandsList_UpperFreqMHz[i].ToString("#.000"));
@@ -678,7 +674,7 @@ namespace TouchstonePro.Utilities
                 standardCulture.NumberFormat.NumberDecimalSeparator = ".";
                 Thread.CurrentThread.CurrentCulture = standardCulture;
 
-                var strNumberSeparator = standardCulture.NumberFormat.NumberDecimalSeparator.ToString();
+                var strNumberSeparator = standardCulture.NumberFormat.NumberDecimalSeparator;
                 if(strNumberSeparator != ".")
                 {
                     var strMessage = "Regional Settings are incorrect for reading CSV files.  The current setting uses commas (,) instead of dots (.) for the frequency values.  Please refer to this link for additional information:\nhttp://vendor.example/faqs/region-decimal/";
@@ -705,32 +701,29 @@ namespace TouchstonePro.Utilities
                     if(Monitored.StrictestFreqsMHz.Count > 0)
                     {
                         outputFile.WriteLine(";[Strictest_Stringency]");
-                        foreach(var iFreq in Monitored.StrictestFreqsMHz)
+                        foreach(var dFreq in Monitored.StrictestFreqsMHz)
                         {
                             // "0.000" keeps a leading zero, so 0.5 is written as "0.500", unlike
                             // the "#.000" display format.
-                            var Value = iFreq.ToString("0.000");
-                            outputFile.WriteLine(string.Format("{0}",Value));
+                            outputFile.WriteLine(string.Format("{0}",dFreq.ToString("0.000")));
                         }
                     }
 
                     if(Monitored.ModerateFreqsMHz.Count > 0)
                     {
                         outputFile.WriteLine(";[Moderate_Stringency]");
-                        foreach(var iFreq in Monitored.ModerateFreqsMHz)
+                        foreach(var dFreq in Monitored.ModerateFreqsMHz)
                         {
-                            var Value = iFreq.ToString("0.000");
-                            outputFile.WriteLine(string.Format("{0}",Value));
+                            outputFile.WriteLine(string.Format("{0}",dFreq.ToString("0.000")));
                         }
                     }
 
                     if(Monitored.LenientFreqsMHz.Count > 0)
                     {
                         outputFile.WriteLine(";[Lenient_Stringency]");
-                        foreach(var iFreq in Monitored.LenientFreqsMHz)
+                        foreach(var dFreq in Monitored.LenientFreqsMHz)
                         {
-                            var Value = iFreq.ToString("0.000");
-                            outputFile.WriteLine(string.Format("{0}",Value));
+                            outputFile.WriteLine(string.Format("{0}",dFreq.ToString("0.000")));
                         }
                     }
                 }
@@ -772,7 +765,7 @@ namespace TouchstonePro.Utilities
                 standardCulture.NumberFormat.NumberDecimalSeparator = ".";
                 Thread.CurrentThread.CurrentCulture = standardCulture;
 
-                var strNumberSeparator = standardCulture.NumberFormat.NumberDecimalSeparator.ToString();
+                var strNumberSeparator = standardCulture.NumberFormat.NumberDecimalSeparator;
                 if(strNumberSeparator != ".")
                 {
                     var strMessage = "Regional Settings are incorrect for reading CSV files.  The current setting uses commas (,) instead of dots (.) for the frequency values.  Please refer to this link for additional information:\nhttp://vendor.example/faqs/region-decimal/";
@@ -810,8 +803,7 @@ namespace TouchstonePro.Utilities
                     {
                         // Conversion goes through decimal, so for example 915.125 MHz becomes
                         // exactly 915125000 Hz, with no binary rounding before the cast.
-                        var iFreq_Hz = (long)(Convert.ToDecimal(valueMHz) * 1000000m);
-                        ai64FrequencyValuesHz[iCounter] = iFreq_Hz;
+                        ai64FrequencyValuesHz[iCounter] = (long)(Convert.ToDecimal(valueMHz) * 1000000m);
                         iCounter ++;
                     }
 
@@ -827,8 +819,7 @@ namespace TouchstonePro.Utilities
                 {
                     foreach(var valueMHz in Chart.MaxholdFrequenciesMHz)
                     {
-                        var iFreq_Hz = (long)(Convert.ToDecimal(valueMHz) * 1000000m);
-                        ai64FrequencyValuesHz[iCounter] = iFreq_Hz;
+                        ai64FrequencyValuesHz[iCounter] = (long)(Convert.ToDecimal(valueMHz) * 1000000m);
                         iCounter ++;
                     }
 
@@ -858,8 +849,7 @@ namespace TouchstonePro.Utilities
         /// </summary>
         public static decimal ConvertHzToMHz(long i64FreqInHz)
         {
-            decimal dResult = Convert.ToDecimal(i64FreqInHz) / 1000000.0m;
-            return dResult;
+            return Convert.ToDecimal(i64FreqInHz) / 1000000.0m;
         }
         /// <summary>
         /// Writes one "MHz,dBm" line per bucket, for example "915.125,-45". Returns false on
@@ -877,7 +867,7 @@ namespace TouchstonePro.Utilities
             standardCulture.NumberFormat.NumberDecimalSeparator = ".";
             Thread.CurrentThread.CurrentCulture = standardCulture;
 
-            string strNumberSeparator = standardCulture.NumberFormat.NumberDecimalSeparator.ToString();
+            string strNumberSeparator = standardCulture.NumberFormat.NumberDecimalSeparator;
             if(strNumberSeparator != ".")
             { 
                 return false;
@@ -946,29 +936,27 @@ namespace TouchstonePro.Utilities
         /// </summary>
         public static void ComposeFrequencySetMessage(ref string strMessage)
         {
-            int iCounter = 0;
-
-            iCounter = 1;
+            int iCounter = 1;
             strMessage += Environment.NewLine + "Strictest Stringency" + Environment.NewLine;
-            foreach(var iFreq in Monitored.StrictestFreqsMHz)
+            foreach(var dFreq in Monitored.StrictestFreqsMHz)
             {
-                var strLine = string.Format("[{0}] {1} MHz", iCounter++, iFreq.ToString("#.000"));
+                var strLine = string.Format("[{0}] {1} MHz", iCounter++, dFreq.ToString("#.000"));
                 strMessage += strLine + Environment.NewLine;
             }
 
             iCounter = 1;
             strMessage += Environment.NewLine + "Moderate Stringency" + Environment.NewLine;
-            foreach(var iFreq in Monitored.ModerateFreqsMHz)
+            foreach(var dFreq in Monitored.ModerateFreqsMHz)
             {
-                var strLine = string.Format("[{0}] {1} MHz", iCounter++, iFreq.ToString("#.000"));
+                var strLine = string.Format("[{0}] {1} MHz", iCounter++, dFreq.ToString("#.000"));
                 strMessage += strLine + Environment.NewLine;
             }
 
             iCounter = 1;
             strMessage += Environment.NewLine + "Lenient Stringency" + Environment.NewLine;
-            foreach(var iFreq in Monitored.LenientFreqsMHz)
+            foreach(var dFreq in Monitored.LenientFreqsMHz)
             {
-                var strLine = string.Format("[{0}] {1} MHz", iCounter++, iFreq.ToString("#.000"));
+                var strLine = string.Format("[{0}] {1} MHz", iCounter++, dFreq.ToString("#.000"));
                 strMessage += strLine + Environment.NewLine;
             }
         }

@@ -16,10 +16,8 @@ namespace TouchstonePro.Utilities
 
             string strErrorMessage = "";
             IMA.PrepCandidates(true, false, false, ServiceMode.Smart_NoImport, ref strErrorMessage);
-            // This passes 300000 - 1000 = 299000 Hz, the same value as txBandwidthHz.
-            ulong r = 300000 - 1000;
 
-            var result = SmartImdFreeTxs.Calculate(IMA.aulCandidatesHz, r);
+            var result = SmartImdFreeTxs.Calculate(IMA.aulCandidatesHz, IMA.txBandwidthHz);
         }
 
         public List<double> IMA_FrequenciesMHz = new List<double>();
@@ -50,7 +48,7 @@ namespace TouchstonePro.Utilities
             {
                 IMA_FrequenciesMHz = Chart.TraceFrequenciesMHz;
                 IMA_AmplitudesDBM = Chart.TraceAmplitudesDBM;
-                IMA_ThresholdDBM = (double)Settings.CurrentThresholdDBM.Value;
+                IMA_ThresholdDBM = Settings.CurrentThresholdDBM.Value;
             }
             catch (Exception ex)
             { }
@@ -117,7 +115,7 @@ namespace TouchstonePro.Utilities
                             EndFreq = (ulong)(IMA_FrequenciesMHz[freqCount - 1] * 1000000);
                             double threshold = IMA_ThresholdDBM;
                             List<double> frequencyList = new List<double>();
-                            List<double> topAmpList = new List<double>();
+                            List<double> busyFreqList = new List<double>();
                             List<double> usedFrequencyList = new List<double>();
 
                             // The loop runs to the amplitude count, so the frequency and amplitude
@@ -131,26 +129,26 @@ namespace TouchstonePro.Utilities
                             {
                                 if (IMA_AmplitudesDBM[num] >= threshold)
                                 {
-                                    topAmpList.Add(IMA_FrequenciesMHz[num]);
+                                    busyFreqList.Add(IMA_FrequenciesMHz[num]);
                                 }
                             }
 
-                            bool testValue = true;
+                            bool isClear = true;
                             foreach (double freq in frequencyList)
                             {
-                                testValue = true;
-                                foreach (double amp in topAmpList)
+                                isClear = true;
+                                foreach (double busyFreq in busyFreqList)
                                 {
                                     // A scan point is dropped if it lies within 200 kHz of any
                                     // point at or above the threshold, so a busy point also
                                     // removes itself and its near neighbours.
-                                    if (Math.Abs(freq - amp) * 1000000 < ThresholdBandwidthHz)
+                                    if (Math.Abs(freq - busyFreq) * 1000000 < ThresholdBandwidthHz)
                                     {
-                                        testValue = false;
+                                        isClear = false;
                                         break;
                                     }
                                 }
-                                if (testValue == true) { usedFrequencyList.Add(freq); }
+                                if (isClear == true) { usedFrequencyList.Add(freq); }
                             }
                             Array.Resize(ref aulCandidatesHz, usedFrequencyList.Count);
                             int count = 0;
@@ -168,7 +166,7 @@ namespace TouchstonePro.Utilities
                         Array.Resize(ref aulCandidatesHz, (int)(((EndFreq - StartFreq) / stepFreqHz) + 1));
                         for (int i = 0; i < aulCandidatesHz.Length; i++)
                         {
-                            aulCandidatesHz[i] = StartFreq + (ulong)(stepFreqHz * (ulong)i);
+                            aulCandidatesHz[i] = StartFreq + stepFreqHz * (ulong)i;
                         }
                         break;
                 }
@@ -176,19 +174,19 @@ namespace TouchstonePro.Utilities
                 // one outside all bands ends preparation with a conflict code.
                 if (Intermod.ReservedFrequenciesList_FrequenciesMHz.Count > 0 && Intermod.ChannelBandsList_LowerFreqMHz.Count > 0)
                 {
-                    bool testValue = false;
+                    bool isInChannelBand = false;
                     foreach (double rfreq in Intermod.ReservedFrequenciesList_FrequenciesMHz)
                     {
-                        testValue = false;
+                        isInChannelBand = false;
                         for (int num = 0; num < Intermod.ChannelBandsList_LowerFreqMHz.Count; num++)
                         {
                             if (rfreq >= Intermod.ChannelBandsList_LowerFreqMHz[num] && rfreq <= Intermod.ChannelBandsList_UpperFreqMHz[num])
                             {
-                                testValue = true;
+                                isInChannelBand = true;
                                 break;
                             }
                         }
-                        if (!testValue)
+                        if (!isInChannelBand)
                         {
                             errorCode = ErrorCode.Conflict_Between_Reserved_Frequencies_and_Channel_Bands;
                             return errorCode;
@@ -198,18 +196,18 @@ namespace TouchstonePro.Utilities
                 // A reserved frequency inside any lockout band ends preparation with a conflict code.
                 if (Intermod.ReservedFrequenciesList_FrequenciesMHz.Count > 0 && Intermod.LockoutBandsList_LowerFreqMHz.Count > 0)
                 {
-                    bool testValue = false;
+                    bool isInLockoutBand = false;
                     foreach (double rfreq in Intermod.ReservedFrequenciesList_FrequenciesMHz)
                     {
                         for (int num = 0; num < Intermod.LockoutBandsList_LowerFreqMHz.Count; num++)
                         {
                             if (rfreq >= Intermod.LockoutBandsList_LowerFreqMHz[num] && rfreq <= Intermod.LockoutBandsList_UpperFreqMHz[num])
                             {
-                                testValue = true;
+                                isInLockoutBand = true;
                                 break;
                             }
                         }
-                        if (testValue)
+                        if (isInLockoutBand)
                         {
                             errorCode = ErrorCode.Conflict_Between_Reserved_Frequencies_and_Lockout_Bands;
                             return errorCode;
@@ -232,19 +230,19 @@ namespace TouchstonePro.Utilities
                         }
                         // The list keeps growing across bands, so each band's check also re-tests
                         // the points of earlier bands.
-                        bool testValue = false;
+                        bool isInLockoutBand = false;
                         foreach (double Lfreq in LocalFrequencyList)
                         {
-                            for (int num1 = 0; num1 < Intermod.LockoutBandsList_LowerFreqMHz.Count; num1++)
+                            for (int numLockout = 0; numLockout < Intermod.LockoutBandsList_LowerFreqMHz.Count; numLockout++)
                             {
-                                if (Lfreq >= Intermod.LockoutBandsList_LowerFreqMHz[num1] && Lfreq <= Intermod.LockoutBandsList_UpperFreqMHz[num1])
+                                if (Lfreq >= Intermod.LockoutBandsList_LowerFreqMHz[numLockout] && Lfreq <= Intermod.LockoutBandsList_UpperFreqMHz[numLockout])
                                 {
-                                    testValue = true;
+                                    isInLockoutBand = true;
                                     break;
                                 }
                             }
 
-                            if (testValue)
+                            if (isInLockoutBand)
                             {
                                 errorCode = ErrorCode.Conflict_Between_Channel_Bands_and_LockoutBands;
                                 return errorCode;
@@ -281,21 +279,21 @@ namespace TouchstonePro.Utilities
                 else { myLocalFrequenciesMHz = myFrequenciesMHz; }
                 if (Intermod.LockoutBandsList_LowerFreqMHz.Count > 0)
                 {
-                    bool testValue1 = false;
+                    bool isInLockoutBand = false;
                     foreach (double frequency in myLocalFrequenciesMHz)
                     {
-                        testValue1 = false;
+                        isInLockoutBand = false;
                         for (int num = 0; num < Intermod.LockoutBandsList_LowerFreqMHz.Count; num++)
                         {
                             if (frequency >= Intermod.LockoutBandsList_LowerFreqMHz[num] && frequency <= Intermod.LockoutBandsList_UpperFreqMHz[num])
                             {
-                                testValue1 = true;
+                                isInLockoutBand = true;
                                 break;
                             }
                         }
                         // Only candidates outside every lockout band survive; this result replaces
                         // the candidate array below.
-                        if (!testValue1)
+                        if (!isInLockoutBand)
                         {
                             LF_List.Add(frequency);
                         }
@@ -330,9 +328,9 @@ namespace TouchstonePro.Utilities
                     }
                     // Sorting by a fresh random key per element shuffles the candidates in place;
                     // the array length and contents are unchanged, only the order.
-                    var shuffedList = uLongList.OrderBy(item => rnd.Next());
+                    var shuffledList = uLongList.OrderBy(item => rnd.Next());
                     int uLongCount = 0;
-                    foreach (ulong Item in shuffedList)
+                    foreach (ulong Item in shuffledList)
                     {
                         aulCandidatesHz[uLongCount++] = Item;
                     }
@@ -342,7 +340,7 @@ namespace TouchstonePro.Utilities
             {
                 // Any exception is reported through the message and the Internal_Error code
                 // instead of being thrown.
-                strErrorMessage = "ERROR: " + ex.Message.ToString();
+                strErrorMessage = "ERROR: " + ex.Message;
                 errorCode = ErrorCode.Internal_Error;
             }
             return errorCode;
