@@ -248,7 +248,7 @@ namespace TouchstonePro.Controls
             Button? btn = sender as Button;
             Button? btnWaiting = this.Find<Button>("btnWaiting");
             Button? btnReady = this.Find<Button>("btnReady");
-            Button? btnScanning = this.Find<Button>("btnStart");
+            Button? btnStart = this.Find<Button>("btnStart");
             Button? btnStop = this.Find<Button>("btnStop");
             Button? btnExit = this.Find<Button>("btnExit");
 
@@ -320,7 +320,7 @@ namespace TouchstonePro.Controls
                     DisableUiDuringScan(false);
                     TouchstonePro.Utilities.Support.OnStopScan();
                     btn.IsVisible = false;
-                    btnScanning.IsVisible = true;
+                    btnStart.IsVisible = true;
                     Models.AppData.OurAppState = Models.AppState.IsStopped;
                     break;
 
@@ -576,8 +576,7 @@ namespace TouchstonePro.Controls
 
             double span = stop - start;
 
-            // The 150 is never used, because one of the two branches below always replaces it.
-            double maxspan = 150d;
+            double maxspan;
 
             if (Models.Settings.CurrentResolutionMode == ResolutionMode.LowRes)
                 maxspan = Models.Device.MaxSpanMHz_LoRes;
@@ -595,19 +594,19 @@ namespace TouchstonePro.Controls
                 // write-back below restores the previously accepted values in both boxes.
                 if (start + Models.Device.MinSpanMHz < Models.Device.MaxFrequencyMHz )
                 {
-                    Models.Settings.CurrentStartFreqMHz = (double)(decimal)_numStartFreq.Value;
-                    Models.Settings.CurrentStopFreqMHz = (double)(decimal)(_numStartFreq.Value) + Models.Device.MinSpanMHz;
+                    Models.Settings.CurrentStartFreqMHz = (double)_numStartFreq.Value;
+                    Models.Settings.CurrentStopFreqMHz = (double)_numStartFreq.Value + Models.Device.MinSpanMHz;
                 }
             }
             else if (span > maxspan)
             {
-                Models.Settings.CurrentStartFreqMHz = (double)(decimal)_numStartFreq.Value;
-                Models.Settings.CurrentStopFreqMHz = (double)(decimal)(_numStartFreq.Value) + maxspan;
+                Models.Settings.CurrentStartFreqMHz = (double)_numStartFreq.Value;
+                Models.Settings.CurrentStopFreqMHz = (double)_numStartFreq.Value + maxspan;
             }
             else
             {
-                Models.Settings.CurrentStartFreqMHz = (double)(decimal)_numStartFreq.Value;
-                Models.Settings.CurrentStopFreqMHz = (double)(decimal)_numStopFreq.Value;
+                Models.Settings.CurrentStartFreqMHz = (double)_numStartFreq.Value;
+                Models.Settings.CurrentStopFreqMHz = (double)_numStopFreq.Value;
             }
             
             // update start and stop UI
@@ -650,8 +649,7 @@ namespace TouchstonePro.Controls
 
             double span = stop - start;
 
-            // The 150 is never used, because one of the two branches below always replaces it.
-            double maxspan = 150d;
+            double maxspan;
 
             if (Models.Settings.CurrentResolutionMode == ResolutionMode.LowRes)
                 maxspan = Models.Device.MaxSpanMHz_LoRes;
@@ -668,19 +666,19 @@ namespace TouchstonePro.Controls
                 // Otherwise nothing is stored, and the boxes revert below.
                 if (stop - Models.Device.MinSpanMHz > Models.Device.MinFrequencyMHz)
                 {
-                    Models.Settings.CurrentStartFreqMHz = (double)(decimal)_numStopFreq.Value - Models.Device.MinSpanMHz;
-                    Models.Settings.CurrentStopFreqMHz = (double)(decimal)_numStopFreq.Value;
+                    Models.Settings.CurrentStartFreqMHz = (double)_numStopFreq.Value - Models.Device.MinSpanMHz;
+                    Models.Settings.CurrentStopFreqMHz = (double)_numStopFreq.Value;
                 }
             }
             else if (span > maxspan)
             {
-                Models.Settings.CurrentStartFreqMHz = (double)(decimal)_numStopFreq.Value - maxspan;
-                Models.Settings.CurrentStopFreqMHz = (double)(decimal)_numStopFreq.Value;
+                Models.Settings.CurrentStartFreqMHz = (double)_numStopFreq.Value - maxspan;
+                Models.Settings.CurrentStopFreqMHz = (double)_numStopFreq.Value;
             }
             else
             {
-                Models.Settings.CurrentStartFreqMHz = (double)(decimal)_numStartFreq.Value;
-                Models.Settings.CurrentStopFreqMHz = (double)(decimal)_numStopFreq.Value;
+                Models.Settings.CurrentStartFreqMHz = (double)_numStartFreq.Value;
+                Models.Settings.CurrentStopFreqMHz = (double)_numStopFreq.Value;
             }
 
 
@@ -737,7 +735,6 @@ namespace TouchstonePro.Controls
         public void SetGenLock(bool bIsLocked)
         {
             CheckBox chk = this.Find<CheckBox>("chkGenLock");
-            Button btnGen = this.Find<Button>("btn_Generate");
 
             if (bIsLocked)
             {
@@ -766,7 +763,6 @@ namespace TouchstonePro.Controls
         private void OnLockChanged(object sender, RoutedEventArgs e)
         {
             CheckBox chk = this.Find<CheckBox>("chkGenLock");
-            Button btnGen = this.Find<Button>("btn_Generate");
 
             // IsChecked is a bool? cast to bool. The checkbox is two-state, so a click gives true
             // or false.
@@ -831,12 +827,12 @@ namespace TouchstonePro.Controls
             Utilities.ErrorCode err = Utilities.ErrorCode.NoError;
 
             // always use ALL freqs, i.e., the internal and import file frequencies
-            string strValidateImport = "";
+            string strErrorMessage = "";
 
             if( myIMA.IMA_AmplitudesDBM.Count == 0)
-                err = myIMA.PrepCandidates(true, false, false, Utilities.ServiceMode.Smart_NoImport, ref strValidateImport);
+                err = myIMA.PrepCandidates(true, false, false, Utilities.ServiceMode.Smart_NoImport, ref strErrorMessage);
             else
-                err = myIMA.PrepCandidates(true, false, false, Utilities.ServiceMode.Smart_WithImport, ref strValidateImport);
+                err = myIMA.PrepCandidates(true, false, false, Utilities.ServiceMode.Smart_WithImport, ref strErrorMessage);
 
             string strMessage = "";
             if (err != Utilities.ErrorCode.NoError)
@@ -903,22 +899,22 @@ namespace TouchstonePro.Controls
             Models.Monitored.LenientFreqsMHz.Clear();
 
 
-            foreach ( ulong aul in smartImdFreeTxs.RankedStrictestTxs)
+            foreach ( ulong ulFreqHz in smartImdFreeTxs.RankedStrictestTxs)
             {
                 // Converts Hz to MHz, e.g. 470125000 becomes 470.125.
-                Models.Monitored.MonitoredFreqsMHz.Add(aul / 1000000d);
-                Models.Monitored.StrictestFreqsMHz.Add(aul / 1000000d);
+                Models.Monitored.MonitoredFreqsMHz.Add(ulFreqHz / 1000000d);
+                Models.Monitored.StrictestFreqsMHz.Add(ulFreqHz / 1000000d);
             }
         
-            foreach (ulong aul in smartImdFreeTxs.RankedModerateTxs)
+            foreach (ulong ulFreqHz in smartImdFreeTxs.RankedModerateTxs)
             {
-                Models.Monitored.MonitoredFreqsMHz.Add(aul / 1000000d);
-                Models.Monitored.ModerateFreqsMHz.Add(aul / 1000000d);
+                Models.Monitored.MonitoredFreqsMHz.Add(ulFreqHz / 1000000d);
+                Models.Monitored.ModerateFreqsMHz.Add(ulFreqHz / 1000000d);
             }
-            foreach (ulong aul in smartImdFreeTxs.RankedLenientTxs)
+            foreach (ulong ulFreqHz in smartImdFreeTxs.RankedLenientTxs)
             {
-                Models.Monitored.MonitoredFreqsMHz.Add(aul / 1000000d);
-                Models.Monitored.LenientFreqsMHz.Add(aul / 1000000d);
+                Models.Monitored.MonitoredFreqsMHz.Add(ulFreqHz / 1000000d);
+                Models.Monitored.LenientFreqsMHz.Add(ulFreqHz / 1000000d);
             }
 
             // These four lines repeat UpdateControlPanelLabels, so change the formats in both
@@ -983,8 +979,7 @@ namespace TouchstonePro.Controls
         private void ComposeFrequencySetMessage(ref string strMessage)
         {
 
-            int count = 0;
-            count = 1;
+            int count = 1;
             
             strMessage += System.Environment.NewLine + "Strictest Stringency" + System.Environment.NewLine;
             foreach( ulong freq in smartImdFreeTxs.RankedStrictestTxs)

@@ -110,11 +110,11 @@ namespace TouchstonePro.Views
                             double freqMhz = (r.NextDouble() * 130) + 470;
                             // Simulate maxholding
                             int amplitude = r.Next(-130, 0);
-                            int minFreq = 4;
-                            int maxFreq = r.Next(100, 1000);
+                            int markerSize = 4;
+                            int pointValue = r.Next(100, 1000);
 
-                            List<ScatterPoint> foo1 = new List<ScatterPoint>();
-                            List<ScatterPoint> foo2 = new List<ScatterPoint>();
+                            List<ScatterPoint> points_G = new List<ScatterPoint>();
+                            List<ScatterPoint> points_R = new List<ScatterPoint>();
                             for (int i = 0; i < 50; i++)
                             {
                                 if (i % 2 == 0)
@@ -122,13 +122,13 @@ namespace TouchstonePro.Views
                                     // The third OxyPlot ScatterPoint argument is the marker size,
                                     // so alternating 4 and 0 shows each x in exactly one of the
                                     // two series.
-                                    foo1.Add(new ScatterPoint(i, 10, minFreq, maxFreq));
-                                    foo2.Add(new ScatterPoint(i, 10, 0, maxFreq));
+                                    points_G.Add(new ScatterPoint(i, 10, markerSize, pointValue));
+                                    points_R.Add(new ScatterPoint(i, 10, 0, pointValue));
                                 }
                                 else
                                 {
-                                    foo1.Add(new ScatterPoint(i, 10, 0, maxFreq));
-                                    foo2.Add(new ScatterPoint(i, 10, minFreq, maxFreq));
+                                    points_G.Add(new ScatterPoint(i, 10, 0, pointValue));
+                                    points_R.Add(new ScatterPoint(i, 10, markerSize, pointValue));
                                 }
                             }
 
@@ -137,18 +137,18 @@ namespace TouchstonePro.Views
                                 {
                                     FrequencyMhz = freqMhz,
                                     AmplitudeDbm = amplitude,
-                                    Series_AmplitudeGreen = foo1,
-                                    Series_AmplitudeRed = foo2
+                                    Series_AmplitudeGreen = points_G,
+                                    Series_AmplitudeRed = points_R
                                 });
                             n += 1;
-                        };  // while n<20
-                    }; // case: btnTest1
+                        }  // while n<20
+                    } // case: btnTest1
                     break;
 
                 case "btnTest2":
                     {
                         ViewModels.MonitoredFrequenciesViewModel.MonitoredFrequencies.Clear();
-                    }; // case: btnTest2
+                    } // case: btnTest2
                     break;
 
                 case "btnStart":
@@ -230,7 +230,7 @@ namespace TouchstonePro.Views
                 default:
                     ((ContentControl)sender).Content = "No clue which Button you are!";
                     break;
-            }; // switch
+            } // switch
 
             e.Handled = true;
         }
