@@ -107,8 +107,6 @@ public class MonitoredItem : UserControl
 
       ObservableCollection<TouchstonePro.Models.Monitored> imdRows = TouchstonePro.Models.Monitored.CreateTableData(bIsStrictestChecked, bIsModerateChecked, bIsLenientChecked);
 
-      int numRows = imdRows.Count;
-
       int rowIdx = 0;
       foreach (TouchstonePro.Models.Monitored imdRow in imdRows)
       {
@@ -129,7 +127,7 @@ public class MonitoredItem : UserControl
         {
           return retVal;
         }
-        MonitoredItem tableRow = (MonitoredItem)TouchstonePro.Models.Monitored.OurTableItems[rowIdx];
+        MonitoredItem tableRow = TouchstonePro.Models.Monitored.OurTableItems[rowIdx];
 
 
         // 1st chart:
@@ -267,8 +265,6 @@ public class MonitoredItem : UserControl
 
       ObservableCollection<TouchstonePro.Models.Monitored> imdRows = TouchstonePro.Models.Monitored.CreateTableData(bIsStrictestChecked, bIsModerateChecked, bIsLenientChecked);
 
-      int numRows = imdRows.Count;
-
       int rowIdx = 0;
       foreach (TouchstonePro.Models.Monitored imdRow in imdRows)
       {
@@ -285,7 +281,7 @@ public class MonitoredItem : UserControl
         {
           return retVal;
         }
-        MonitoredItem tableRow = (MonitoredItem)TouchstonePro.Models.Monitored.OurTableItems[rowIdx];
+        MonitoredItem tableRow = TouchstonePro.Models.Monitored.OurTableItems[rowIdx];
 
 
         // 1st chart:
@@ -315,7 +311,7 @@ public class MonitoredItem : UserControl
         }
 
 
-        // 2st chart:
+        // 2nd chart:
         CartesianChart? lvChart2 = tableRow.Find<CartesianChart>("LvChart2");
         if (lvChart2 != null)
         {   // Clear the timecourse chart:
@@ -436,16 +432,16 @@ public class MonitoredItem : UserControl
       AvaloniaXamlLoader.Load(this);
     }
 
-    MonitoredItem1 = this!.FindNameScope()?.Find<UserControl>("MonitoredItem1")!;
-    ChkBox = this!.FindNameScope()?.Find<CheckBox>("ChkBox")!;
+    MonitoredItem1 = this.FindNameScope()?.Find<UserControl>("MonitoredItem1")!;
+    ChkBox = this.FindNameScope()?.Find<CheckBox>("ChkBox")!;
      LblMonitoredFreqMHz
-      = this!.FindNameScope()?.Find<Label>("LblMonitoredFreqMHz")!;
+      = this.FindNameScope()?.Find<Label>("LblMonitoredFreqMHz")!;
      LvChart1
-      = this!.FindNameScope()?.Find<LiveChartsCore.SkiaSharpView.Avalonia.CartesianChart>("LvChart1")!;
+      = this.FindNameScope()?.Find<LiveChartsCore.SkiaSharpView.Avalonia.CartesianChart>("LvChart1")!;
      LblStrMonitoredAmplitudeDBM
-      = this!.FindNameScope()?.Find<Label>("LblStrMonitoredAmplitudeDBM")!;
+      = this.FindNameScope()?.Find<Label>("LblStrMonitoredAmplitudeDBM")!;
      LvChart2
-      = this!.FindNameScope()?.Find<LiveChartsCore.SkiaSharpView.Avalonia.CartesianChart>("LvChart2")!;
+      = this.FindNameScope()?.Find<LiveChartsCore.SkiaSharpView.Avalonia.CartesianChart>("LvChart2")!;
   }
 
   // VARIABLES (EDITOR CONTROLS) //////////////////////////////////////////////////////////////////

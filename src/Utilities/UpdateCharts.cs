@@ -32,7 +32,7 @@ namespace TouchstonePro.Utilities
     {
         //--------------------------------------------------------------
 
-        private static double LastResizeVal = new();
+        private static double LastResizeVal = 0;
 
         /// <summary>
         /// Nudges the control panel and main window to repaint now instead of waiting for the
@@ -46,14 +46,14 @@ namespace TouchstonePro.Utilities
             {
                 if (MainViewModel._ourMainWindow != null)
                 {
-                    NumericUpDown? tb1 = MainViewModel._ourControlPanel.Find<NumericUpDown>("NumStartFreq");
-                    if (tb1 != null) { tb1.InvalidateMeasure(); }
+                    NumericUpDown? numStartFreq = MainViewModel._ourControlPanel.Find<NumericUpDown>("NumStartFreq");
+                    if (numStartFreq != null) { numStartFreq.InvalidateMeasure(); }
 
-                    NumericUpDown? tb2 = MainViewModel._ourControlPanel.Find<NumericUpDown>("NumStopFreq");
-                    if (tb2 != null) { tb2.InvalidateMeasure(); }
+                    NumericUpDown? numStopFreq = MainViewModel._ourControlPanel.Find<NumericUpDown>("NumStopFreq");
+                    if (numStopFreq != null) { numStopFreq.InvalidateMeasure(); }
 
-                    NumericUpDown? tb3 = MainViewModel._ourControlPanel.Find<NumericUpDown>("NumThreshold");
-                    if (tb3 != null) { tb3.InvalidateMeasure(); }
+                    NumericUpDown? numThreshold = MainViewModel._ourControlPanel.Find<NumericUpDown>("NumThreshold");
+                    if (numThreshold != null) { numThreshold.InvalidateMeasure(); }
 
                     // The window background is changed on every call so that a property really
                     // differs from its last value. That guarantees Avalonia has something to
@@ -103,7 +103,7 @@ namespace TouchstonePro.Utilities
             {
                 await ControlPanelForceRepaint();
 
-                bool bMiniBLAMax = ControlPanelViewModel._viewModel.IsMaxholdChecked;
+                bool bShowMaxholdTrace = ControlPanelViewModel._viewModel.IsMaxholdChecked;
 
                 // The completion flag is cleared before the charts are updated. A subscan that
                 // completes during the update therefore raises it again and is not lost.
@@ -111,7 +111,7 @@ namespace TouchstonePro.Utilities
                 {
                     //--
                     Subscan.Subscans_Have_Completed = false;
-                    SpectrumChart.Update2(SpectrumAnalysisView.OurSpectrumChart, true, false, true, bMiniBLAMax);
+                    SpectrumChart.Update2(SpectrumAnalysisView.OurSpectrumChart, true, false, true, bShowMaxholdTrace);
                     AveragedTrace.Update(SpectrumAnalysisView.OurAveragedTrace);
                     Waterfall.Show(SpectrumAnalysisView.OurWaterfallChart);
 
@@ -120,7 +120,7 @@ namespace TouchstonePro.Utilities
                 }
 
                 //--Do no skip this.  this one has an odd little choppy timing thing
-                SpectrumChart.Update2(SpectrumAnalysisView.OurSpectrumChart, true, false, true, bMiniBLAMax);
+                SpectrumChart.Update2(SpectrumAnalysisView.OurSpectrumChart, true, false, true, bShowMaxholdTrace);
 
                 await ControlPanelForceRepaint();
             }
@@ -178,8 +178,6 @@ namespace TouchstonePro.Utilities
 
                     for (int s = 0; s < nMonitoredOurTablesCount; s++)
                     {
-                        var k = new DefaultMonitoredFrequency.MonitoredFrequency_ForComputations();
-
                         PK_MonitoredOurTables[s].FrequencyMhz = MonitoredFrequenciesViewModel.MonitoredFrequencies[s].FrequencyMhz;
                         PK_MonitoredOurTables[s].IsSelected = MonitoredFrequenciesViewModel.MonitoredFrequencies[s].IsSelected;
                         PK_MonitoredOurTables[s].Description = MonitoredFrequenciesViewModel.MonitoredFrequencies[s].Description;
@@ -478,8 +476,6 @@ namespace TouchstonePro.Utilities
 
                     for (int s = 0; s < nMonitoredOurTablesCount; s++)
                     {
-                        var k = new DefaultMonitoredBand.MonitoredBand_ForComputations();
-
                         PK_MonitoredOurTables[s].StartMhz = MonitoredBandsViewModel.MonitoredBands[s].StartFrequencyMhz;
                         PK_MonitoredOurTables[s].StopMhz = MonitoredBandsViewModel.MonitoredBands[s].StopFrequencyMhz;
                         PK_MonitoredOurTables[s].IsSelected = MonitoredBandsViewModel.MonitoredBands[s].IsSelected;
@@ -490,7 +486,7 @@ namespace TouchstonePro.Utilities
                     for (int f = 0; f < nMonitoredOurTablesCount; f++)
                     {
                         double MonitoredTableMHzStart = MonitoredBandsViewModel.MonitoredBands[f].StartFrequencyMhz;
-                        bool bFoundMatch = false;
+                        bool bFoundStart = false;
 
                         // The start and stop frequencies are matched independently with the same
                         // neighbour test. A band counts as found only when both ends land on
@@ -501,14 +497,14 @@ namespace TouchstonePro.Utilities
                             var b = Models.Chart.TraceFrequenciesMHz[i + 1];
                             if (MonitoredTableMHzStart >= a && MonitoredTableMHzStart <= b)
                             {
-                                bFoundMatch = true;
+                                bFoundStart = true;
                                 PK_MonitoredOurTables[f].idxStart = i;
                                 break;
                             }
                         }
 
                         double MonitoredTableMHzStop = MonitoredBandsViewModel.MonitoredBands[f].StopFrequencyMhz;
-                        bool bFoundMatch2 = false;
+                        bool bFoundStop = false;
 
                         for (int i = 1; i < nTraceFrequencyCount - 1; i++)
                         {
@@ -516,12 +512,12 @@ namespace TouchstonePro.Utilities
                             var b = Models.Chart.TraceFrequenciesMHz[i + 1];
                             if (MonitoredTableMHzStop >= a && MonitoredTableMHzStop <= b)
                             {
-                                bFoundMatch2 = true;
+                                bFoundStop = true;
                                 PK_MonitoredOurTables[f].idxStop = i;
                                 break;
                             }
                         }
-                        PK_MonitoredOurTables[f].FoundIt = bFoundMatch && bFoundMatch2;
+                        PK_MonitoredOurTables[f].FoundIt = bFoundStart && bFoundStop;
                     }
 
                     for (int m = 0; m < nMonitoredOurTablesCount; m++)

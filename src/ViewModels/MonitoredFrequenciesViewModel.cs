@@ -245,7 +245,6 @@ public class MonitoredFrequenciesViewModel : INotifyPropertyChanged
                 {
                     var fileInfo = new FileInfo(strFilePathname);
                     ObservableCollection<MonitoredFrequency> ocMonitoredFreqs = new ObservableCollection<MonitoredFrequency>();
-                    ocMonitoredFreqs.Clear();
                     foreach (var monFreq in LoadMonitoredFrequenciesFromFile(fileInfo))
                     {
                         ocMonitoredFreqs.Add(monFreq);
@@ -296,8 +295,7 @@ public class MonitoredFrequenciesViewModel : INotifyPropertyChanged
                 string jsonString = File.ReadAllText(fileInfo.FullName);
                 // JSON holding only the literal null deserializes to null. The caller's foreach
                 // then throws, and that is reported as an invalid file.
-                var monFreqs = JsonSerializer.Deserialize<ObservableCollection<MonitoredFrequency>>(jsonString);
-                return monFreqs;
+                return JsonSerializer.Deserialize<ObservableCollection<MonitoredFrequency>>(jsonString);
             }
             catch
             {
