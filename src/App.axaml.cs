@@ -197,13 +197,13 @@ namespace TouchstonePro
                                 // Dots are stripped before parsing, so "1.2.3" becomes 123.
                                 // Offline, CurrentVersion and LatestVersion both stay "", TryParse
                                 // fails, and the plain success message is shown.
-                                string strVersionLatest = App.CurrentVersion.Replace(".", "");
+                                string strVersionCurrent = App.CurrentVersion.Replace(".", "");
                                 string strVersionAvailable = App.LatestVersion.Replace(".", "");
-                                int iVersionLatest = 0;
+                                int iVersionCurrent = 0;
                                 int iVersionAvailable = 0;
-                                if (Int32.TryParse(strVersionLatest, out iVersionLatest) == true && Int32.TryParse(strVersionAvailable, out iVersionAvailable) == true)
+                                if (Int32.TryParse(strVersionCurrent, out iVersionCurrent) == true && Int32.TryParse(strVersionAvailable, out iVersionAvailable) == true)
                                 {
-                                    if (iVersionAvailable != iVersionLatest)
+                                    if (iVersionAvailable != iVersionCurrent)
                                     {
                                         DebugLogger.Append("Connection success #1...");
                                         string strMessage1 = string.Format("New version ({0}) avalialble. Check for updates under 'Help' menu.", App.LatestVersion);

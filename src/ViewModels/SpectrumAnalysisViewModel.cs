@@ -36,11 +36,11 @@ namespace TouchstonePro.ViewModels
         public SpectrumAnalysisViewModel()
         {
             _spectrumTraceSeries=new LineSeries();
-            PlotModel m1 = new PlotModel();
-            m1.Axes.Add(new LinearAxis { Position = AxisPosition.Left, Minimum = -120f, Maximum = -40f,TextColor=OxyColors.DimGray,TitleColor=OxyColors.DimGray, Title = "Signal Strength (dBm)" });
+            PlotModel plotModel = new PlotModel();
+            plotModel.Axes.Add(new LinearAxis { Position = AxisPosition.Left, Minimum = Subscan.Defaultscale_MinY, Maximum = Subscan.Defaultscale_MaxY,TextColor=OxyColors.DimGray,TitleColor=OxyColors.DimGray, Title = "Signal Strength (dBm)" });
             // The range 0 to 111 matches the 112 point indices.
-            m1.Axes.Add(new LinearAxis { Position = AxisPosition.Bottom, Minimum = 0, Maximum = 111, TextColor = OxyColors.DimGray,TitleColor = OxyColors.DimGray ,Title = "Frequency (MHz)" });
-            SpectrumTraceModel = m1;
+            plotModel.Axes.Add(new LinearAxis { Position = AxisPosition.Bottom, Minimum = 0, Maximum = 111, TextColor = OxyColors.DimGray,TitleColor = OxyColors.DimGray ,Title = "Frequency (MHz)" });
+            SpectrumTraceModel = plotModel;
             // The static reference always points to the most recently constructed instance.
             _ourSpectrumAnalysisViewModel=this;
             SpectrumTraceModel.Series.Add(_spectrumTraceSeries);

@@ -20,18 +20,18 @@ public partial class ConnectWindow : Window
         TextBlock txtDriverLoaded = this.FindControl<TextBlock>("txtDriverLoaded");
         TextBlock txtDeviceSerial = this.FindControl<TextBlock>("txtDeviceSerial");
 
-        string strRes = "";
-        bool resInstalled = USBSerialDriver.CheckInstalledSerialDrivers(ref strRes);
-        string strRes2 = "";
-        bool resLoaded = USBSerialDriver.CheckLoadedSerialDrivers(ref strRes2);
+        string strInstalledDriver = "";
+        bool resInstalled = USBSerialDriver.CheckInstalledSerialDrivers(ref strInstalledDriver);
+        string strLoadedDriver = "";
+        bool resLoaded = USBSerialDriver.CheckLoadedSerialDrivers(ref strLoadedDriver);
 
         if (resInstalled)
-            txtDriverInstalled.Text = string.Format("Installed USB-Serial Driver: {0}", strRes);
+            txtDriverInstalled.Text = string.Format("Installed USB-Serial Driver: {0}", strInstalledDriver);
         else
             txtDriverInstalled.Text = string.Format("Installed USB-Serial Driver: {0}", "NONE");
 
         if (resLoaded)
-            txtDriverLoaded.Text = string.Format("Loaded USB-Serial Driver: {0}", strRes2);
+            txtDriverLoaded.Text = string.Format("Loaded USB-Serial Driver: {0}", strLoadedDriver);
         else
             txtDriverLoaded.Text = string.Format("Loaded USB-Serial Driver: {0}", "NONE");
 
