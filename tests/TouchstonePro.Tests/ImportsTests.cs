@@ -138,9 +138,9 @@ namespace TouchstonePro.Tests
         [InlineData("Set", "s.csv", "470|[Smart_Frequency_Set]|", 0, "INVALID SMART FREQUENCY SET: ", "not a valid Smart Frequency Set file")]
         [InlineData("Set", "s.csv", "[Smart_Frequency_Set]|[Strictest_Stringency]|;12345678901234567890123456789012345678901|", 0, "INVALID CSV FILE: ", "not a valid Frequency Set file")]
         [InlineData("Set", "s.csv", "[Smart_Frequency_Set]|[Lenient_Stringency]|", 91, "INVALID SMART FREQUENCY SET: ", "too large")]
-        public async Task Imports_RefuseWhatTheirRulesReject(string kind, string name, string lines, int repeatLast, string title, string message)
+        public async Task Imports_RefuseWhatTheirRulesReject(string kind, string name, string lines, int appendedLines, string title, string message)
         {
-            lines += string.Concat(Enumerable.Repeat(repeatLast > 1000 ? ";|" : "470|", repeatLast));
+            lines += string.Concat(Enumerable.Repeat(appendedLines > 1000 ? ";|" : "470|", appendedLines));
             var w = await Start(name, lines);
             var box = await Answered(w, kind switch
             {

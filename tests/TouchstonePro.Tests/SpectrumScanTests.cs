@@ -125,7 +125,7 @@ namespace TouchstonePro.Tests
             var win = await OpenMainWindow();
             AppData.IsPermittedToScan = true;
             MonitoredItem.PopulateRows(true, true, true, false);
-            var row = (MonitoredItem)Monitored.OurTableItems[0];
+            var row = Monitored.OurTableItems[0];
             Assert.NotEmpty(row.Find<CartesianChart>("LvChart2").Series);
 
             AppData.IsPermittedToScan = false;
